@@ -109,7 +109,7 @@ namespace WelveRen
                 throw new ArgumentException("SMS Provider details have not been fully setup");
             }
 
-            User user = null;
+            TextMagicClient.Model.User user = null;
             try
             {
                 user = api.GetCurrentUser();

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Security.Cryptography; // for rfc2898
 using BRATEVEL.BTD.Common;
 using BRATEVEL.BTD.AnyClient;
-using BRATEVEL.BTD.Transceiver;
 using BRATEVEL.BTD.Server;
 using BRATEVEL.XMLClientSettings;
 using Vonage;
@@ -438,7 +437,7 @@ namespace WelveRen
             if (UsersListView.SelectedIndices.Count != 1)
                 return;
             int DeleteUser = UsersListView.SelectedIndices[0];
-            if (MessageBox.Show(UsersListView.Items[DeleteUser].Text + Environment.NewLine + GenericTranslate("AreYouSure"),
+            if (MessageBox.Show(UsersListView.Items[DeleteUser].Text + Environment.NewLine + GeneralTranslate("AreYouSure"),
                                 TranslateUsersTab("DeleteUser"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.No)
             {
                 return;
@@ -699,9 +698,9 @@ namespace WelveRen
         private String ToYesNoString(Boolean Value)
         {
             if (Value == false)
-                return GenericTranslate("No");
+                return GeneralTranslate("No");
             else
-                return GenericTranslate("Yes");
+                return GeneralTranslate("Yes");
         }
 
         private void DeleteRecipientButton_Click(object sender, EventArgs e)
@@ -710,7 +709,7 @@ namespace WelveRen
                 return;
             int DeleteRecipient = RecipientsListView.SelectedIndices[0];
             Recipient recipient = (Recipient)RecipientsListView.Items[DeleteRecipient].Tag;
-            if (MessageBox.Show(recipient.RecipientName + Environment.NewLine + GenericTranslate("AreYouSure"), TranslateRecipientsTab("DeleteRecipient"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.No)
+            if (MessageBox.Show(recipient.RecipientName + Environment.NewLine + GeneralTranslate("AreYouSure"), TranslateRecipientsTab("DeleteRecipient"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.No)
             {
                 return;
             }
@@ -886,7 +885,7 @@ namespace WelveRen
             if (MiscSettingsChanged())
             {
                 if (MessageBox.Show(null, TranslateSettingsTab("SettingsHaveNotBeenSaved") + Environment.NewLine + TranslateSettingsTab("ContinuingWillLoseChanges") + Environment.NewLine +
-                                    GenericTranslate("AreYouSure"), GenericTranslate("CancelEditDetails"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.No)
+                                    GeneralTranslate("AreYouSure"), GeneralTranslate("CancelEditDetails"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.No)
                 {
                     // stay on settings tab by trying to switch back when idle
                     MiscTabLeaveTimer.Enabled = true;

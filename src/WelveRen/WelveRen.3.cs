@@ -21,7 +21,7 @@ namespace WelveRen
     private void InitializeComponent()
     {
       this.components = new System.ComponentModel.Container();
-      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(WelveRen.WelveRen));
+      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(WelveRen));
       this.FormTopMenuStrip = new System.Windows.Forms.MenuStrip();
       this.FileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.SetBTDTypeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();

@@ -189,7 +189,7 @@ namespace WelveRen
 		private Label MessageBTDLocationLabel;
 		private TextBox MessageExtraTextTextBox;
 		private Label MessageExtraTextLabel;
-		private PictureBox LightningWorksMessengerHeaderPictureBox;
+		private PictureBox ObreNixMessengerHeaderPictureBox;
 		private PictureBox BratevelLogoGreyBackgroundPictureBox;
 		private Button SaveSettingsButton;
 		private GroupBox SettingsGroupBox;

@@ -7,15 +7,12 @@ using System.Net.Http;
 using System.Timers;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
-using IntelliSoftware.IntelliSMS.DotNetSDK;
 using BRATEVEL.BTD.AnyClient;
 using BRATEVEL.BTD.Common;
 using MailKit.Net.Smtp;
 using MailKit;
 using MimeKit;
 using MailKit.Security;
-using TextMagicSDK;
-using TextMagicSDK.Api;
 
 namespace WelveRen
 {
@@ -41,7 +38,7 @@ namespace WelveRen
             recipient = (Recipient)RecipientsListView.Items[itemIndex].Tag;
 
             // Button2 (No) is the default, so pressing Enter cancels the test.
-            if (MessageBox.Show(TranslateRecipientsTab("Recipient") + Environment.NewLine + recipient.RecipientName + Environment.NewLine + GenericTranslate("AreYouSure"), TranslateRecipientsTab("SendTestMessageToRecipient"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.No)
+            if (MessageBox.Show(TranslateRecipientsTab("Recipient") + Environment.NewLine + recipient.RecipientName + Environment.NewLine + GeneralTranslate("AreYouSure"), TranslateRecipientsTab("SendTestMessageToRecipient"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.No)
                 return;
 
             if (recipient.SendEMail == true)
@@ -131,7 +128,7 @@ namespace WelveRen
 
             // The confirmation appears even when both counts are zero. Answering Yes then sends
             // nothing, because both senders below are skipped.
-            if (MessageBox.Show(numberOfEMails.ToString() + TranslateRecipientsTab("EMailsAnd") + Environment.NewLine + numberOfSMSs.ToString() + TranslateRecipientsTab("SMSMessages") + Environment.NewLine + GenericTranslate("AreYouSure"), TranslateRecipientsTab("SendTestMessageToAllRecipients"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.No)
+            if (MessageBox.Show(numberOfEMails.ToString() + TranslateRecipientsTab("EMailsAnd") + Environment.NewLine + numberOfSMSs.ToString() + TranslateRecipientsTab("SMSMessages") + Environment.NewLine + GeneralTranslate("AreYouSure"), TranslateRecipientsTab("SendTestMessageToAllRecipients"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.No)
                 return;
 
             // Both setup checks run before anything is sent. If either channel is not set up,
