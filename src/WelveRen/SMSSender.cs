@@ -141,6 +141,11 @@ namespace WelveRen
             });
         }
 
+        public void StopSMSSenderHandler()
+        {
+            providerConnectionState = SMSSenderState.Exiting;
+        }
+
         /// <summary>
         /// Every path that finishes a send or a network check comes here, so the idle timer and the
         /// pending network-check flag are reset together under the lock.

@@ -442,13 +442,14 @@ namespace WelveRen
             {
                 return;
             }
+            // The users file is written from the list, so the row goes first.
+            UsersListView.Items.RemoveAt(DeleteUser);
             if (!WriteUsersDetailsXML())
             {
                 MessageBoxDBDeleteError();
                 return;
             }
 
-            UsersListView.Items.RemoveAt(DeleteUser);
             UpdateUserControlsStatus();
         }
 
@@ -625,7 +626,7 @@ namespace WelveRen
         {
             for (int i = 0; i < RecipientsListView.Items.Count; i++)
             {
-                if (i != CurrentIndex && NewRecipientName.Equals(RecipientsListView.Items[i].SubItems[1].Text, StringComparison.InvariantCultureIgnoreCase))
+                if (i != CurrentIndex && NewRecipientName.Equals(RecipientsListView.Items[i].SubItems[0].Text, StringComparison.InvariantCultureIgnoreCase))
                     return false;
             }
             return true;

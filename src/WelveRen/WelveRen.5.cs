@@ -246,6 +246,11 @@ namespace WelveRen
 			});
 		}
 
+		public void StopEMailSenderHandler()
+		{
+			serverConnectionState = EMailSenderState.Exiting;
+		}
+
 		private void SetIdleState()
 		{
 			lock (idleTimerLock)

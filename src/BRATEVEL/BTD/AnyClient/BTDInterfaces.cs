@@ -40,6 +40,52 @@ namespace BRATEVEL.BTD.AnyClient
 
 
     /// <summary>
+    /// The detector's configuration as the BTD-CONFIG, status and flash messages report it.
+    /// The 200 uses dRange, the 300 ndRange and fdRange.
+    /// </summary>
+    public struct BTDInfoStruct
+    {
+        public double latitude;
+        public double longitude;
+        /// <summary>
+        /// Ranges in decametres, clamped to BTDModel.RangeMinDam .. RangeMaxDam.
+        /// </summary>
+        public int ohRange;
+        public int vRange;
+        public int dRange;
+        public int ndRange;
+        public int fdRange;
+        public int SNRSensitivityLevel;
+        public int BothRatiosSensitivityLevel;
+        public int chargedRainSens;
+        public int elecFieldSens;
+        public int dfSens;
+        public int vicinFlashPerWarning;
+        public int distFlashPerWarning;
+        public int warningDelayPeriodSecs;
+        public int selfTestRelayOnTimeSecs;
+        public int selfTestRelayOffTimeSecs;
+        public int relayMode;
+        public int relayOptions;
+        public int mode1WarningActiveOn;
+        public int mode1WarningActiveOff;
+        public int mode1WarningPersPeriodSecs;
+        public int mode1AlertActiveOn;
+        public int mode1AlertActiveOff;
+        public int mode1AlertPersPeriodSecs;
+        public int mode2CautionPersPeriodSecs;
+        public int mode2WarningPersPeriodSecs;
+        public int mode2AlertPersPeriodSecs;
+        public int cancellationOpLimit;
+        public TimeSpan relayInactiveStartTime;
+        public TimeSpan relayInactiveStopTime;
+        public int sensorID;
+        public int configFlags;
+        public int operatingMode;
+        public float siteCorrection;
+    };
+
+    /// <summary>
     /// One flash as handed to ActionFDATA in an array; the whole-second time and the milliseconds
     /// are held in separate fields.
     /// </summary>

@@ -1,0 +1,74 @@
+using System;
+using System.Windows.Forms;
+
+using BRATEVEL.BTD.Common;
+
+namespace WelveRen
+{
+    /// <summary>
+    /// A user's name and new password (typed twice); OK is refused until they meet the rules.
+    /// </summary>
+    public class UserDetails : DetailsDialog
+    {
+        [Flags]
+        public enum PasswordRules
+        {
+            None = 0,
+            MinimumLength = 1,
+            MaximumLength = 2
+        }
+
+        // Translation Tag Prefix, as DetailsDialog's
+        private const string languageTagPrefix = "LWM_DetailsDialog_";
+
+        private readonly LanguageStrings _languageStrings;
+        private readonly TextBox userNameTextBox;
+        private readonly TextBox newPasswordTextBox;
+        private readonly TextBox confirmPasswordTextBox;
+
+        public string UserName => userNameTextBox.Text;
+        /// <summary>
+        /// Empty where no new password was typed (allowed only when none is required).
+        /// </summary>
+        public string ReturnedNewPassword => newPasswordTextBox.Text;
+
+        public UserDetails(LanguageStrings languageStrings, WelveRen mainForm, string caption, string userName, bool newPasswordRequired,
+                           string passwordHint, bool userNameEditable, bool showPassword, int minimumLength, int maximumLength, PasswordRules passwordRules)
+            : base(languageStrings, "", "", mainForm)
+        {
+            _languageStrings = languageStrings;
+            Text = caption;
+            userNameTextBox = AddRow("UserName", new TextBox { Name = "UserNameTextBox", Text = userName, ReadOnly = !userNameEditable });
+            newPasswordTextBox = AddRow("NewPassword", new TextBox { Name = "NewPasswordTextBox", UseSystemPasswordChar = !showPassword });
+            confirmPasswordTextBox = AddRow("ConfirmPassword", new TextBox { Name = "ConfirmPasswordTextBox", UseSystemPasswordChar = !showPassword });
+            if (passwordHint != null)
+                AddRow("PasswordHint", new Label { Text = passwordHint });
+            AddButtons(() =>
+            {
+                string error = null;
+                if (UserName.Trim() == "")
+                    error = Translate("EnterAUserName");
+                else if (ReturnedNewPassword != confirmPasswordTextBox.Text)
+                    error = Translate("PasswordsDoNotMatch");
+                else if (ReturnedNewPassword != "" || newPasswordRequired)
+                {
+                    if (passwordRules.HasFlag(PasswordRules.MinimumLength) && ReturnedNewPassword.Length < minimumLength)
+                        error = Translate("PasswordTooShort") + minimumLength.ToString();
+                    else if (passwordRules.HasFlag(PasswordRules.MaximumLength) && ReturnedNewPassword.Length > maximumLength)
+                        error = Translate("PasswordTooLong") + maximumLength.ToString();
+                }
+                if (error != null)
+                {
+                    MessageBox.Show(error, Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    // Keeps the dialog open.
+                    DialogResult = DialogResult.None;
+                }
+            });
+        }
+
+        private string Translate(string Tag)
+        {
+            return _languageStrings.Translate(languageTagPrefix + Tag);
+        }
+    }
+}

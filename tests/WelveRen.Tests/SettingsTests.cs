@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using Microsoft.Win32;
+using Xunit;
+
+namespace WelveRen.Tests
+{
+    /// <summary>
+    /// Each test starts the program (Load included) in a settings folder of its own (instance
+    /// suffix); a timer answers the dialogs it shows, as a user would, and records the caption of
+    /// every other box it closes.
+    /// </summary>
+    public class SettingsTests : IDisposable
+    {
+        private const string AdminPassword = "secret1";
+        private readonly string _suffix = "SettingsTests" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly Timer _timer = new Timer { Interval = 100 };
+        private readonly List<WelveRen> _forms = new List<WelveRen>();
+        private readonly List<string> _captions = new List<string>();
+        private string _loginPassword = "admin";
+        private string _userName = "Admin";
+        private Action<List<TextBox>, List<CheckBox>> _fillRecipient;
+
+        public SettingsTests()
+        {
+            _timer.Tick += (sender, e) => AnswerDialogs();
+            _timer.Start();
+        }
+
+        public void Dispose()
+        {
+            _timer.Dispose();
+            string folder = _forms.Count > 0 ? Priv.Get<string>(_forms[0], "_extraFilesPath") : "";
+            CloseAll();
+            _forms.ForEach(form => form.Dispose());
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+
+        private void AnswerDialogs()
+        {
+            foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList())
+            {
+                List<TextBox> textBoxes = dialog.Controls.OfType<TextBox>().ToList();
+                if (dialog is UserLogin)
+                {
+                    textBoxes[0].Text = "Admin";
+                    textBoxes[1].Text = _loginPassword;
+                }
+                else if (dialog is UserDetails)
+                {
+                    textBoxes[0].Text = _userName;
+                    textBoxes[1].Text = textBoxes[2].Text = AdminPassword;
+                }
+                else if (dialog is RecipientDetails)
+                {
+                    _fillRecipient(textBoxes, dialog.Controls.OfType<CheckBox>().ToList());
+                }
+                else
+                {
+                    _captions.Add(dialog.Text);
+                    dialog.Close();
+                    continue;
+                }
+                _captions.Add(dialog.GetType().Name);
+                dialog.AcceptButton.PerformClick();
+            }
+        }
+
+        /// <summary>
+        /// Closing stops the senders and the server link.
+        /// </summary>
+        private void CloseAll()
+        {
+            _forms.Where(form => !form.IsDisposed).ToList().ForEach(form => form.Close());
+        }
+
+        private WelveRen Start()
+        {
+            CloseAll();
+            WelveRen started = new WelveRen(_suffix);
+            _forms.Add(started);
+            _captions.Clear();
+            started.Show();
+            Assert.DoesNotContain("Program Aborting", _captions);
+            return started;
+        }
+
+        private static T Field<T>(WelveRen form, string name) => Priv.Get<T>(form, name);
+
+        private static string[] Names(ListView listView) => listView.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
+
+        private void AddRecipient(WelveRen form, string name, string phone)
+        {
+            _fillRecipient = (textBoxes, checkBoxes) =>
+            {
+                textBoxes[0].Text = name;
+                textBoxes[2].Text = phone;
+                checkBoxes[0].Checked = checkBoxes[1].Checked = true;
+            };
+            Priv.Call(form, "AddRecipientButton_Click", null, EventArgs.Empty);
+        }
+
+        private static string[] ReadRecipientsBack(WelveRen form)
+        {
+            ListView recipients = Field<ListView>(form, "RecipientsListView");
+            recipients.Items.Clear();
+            Assert.True((bool)Priv.Call(form, "DBReadEncrypted"));
+            return Names(recipients);
+        }
+
+        [Fact]
+        public void FirstRunCreatesTheSettings_SecondStartReadsThemBack()
+        {
+            WelveRen form = Start();
+            Assert.Equal(new[] { "UserLogin", "UserDetails" }, _captions);
+            _userName = "Bob";
+            Priv.Call(form, "AddUserButton_Click", null, EventArgs.Empty);
+            AddRecipient(form, "Ann", "+44 7700 900-123");
+            Field<TextBox>(form, "MessageBTDLocationTextBox").Text = "North hill";
+            Priv.Call(form, "SaveSettings");
+
+            form = Start();
+
+            Assert.Empty(_captions);
+            Assert.Equal(new[] { "Admin", "Bob" }, Names(Field<ListView>(form, "UsersListView")));
+            Recipient ann = (Recipient)Field<ListView>(form, "RecipientsListView").Items.Cast<ListViewItem>().Single().Tag;
+            Assert.Equal("Ann", ann.RecipientName);
+            Assert.Equal("+447700900123", ann.MobilePhoneNumberStripped);
+            Assert.True(ann.RecipientEnabled && ann.SendAlerts && !ann.SendWarnings);
+            Assert.Equal("North hill", form.MessageBTDLocation);
+            Assert.Equal("BTD-200", BRATEVEL.BTD.Common.BTDModel.ModelName);
+        }
+
+        [Fact]
+        public void DeletedUser_StaysDeletedAfterRestart()
+        {
+            WelveRen form = Start();
+            _userName = "Bob";
+            Priv.Call(form, "AddUserButton_Click", null, EventArgs.Empty);
+            Field<ListView>(form, "UsersListView").Items[1].Selected = true;
+            Priv.Call(form, "DeleteUserButton_Click", null, EventArgs.Empty);
+
+            form = Start();
+
+            Assert.Equal(new[] { "Admin" }, Names(Field<ListView>(form, "UsersListView")));
+        }
+
+        [Fact]
+        public void WrongPassword_IsRefusedAndItsKeyDoesNotOpenTheDatabase()
+        {
+            WelveRen form = Start();
+            AddRecipient(form, "Ann", "1");
+            User admin = (User)Field<ListView>(form, "UsersListView").Items[0].Tag;
+
+            Assert.False((bool)Priv.Call(form, "UserNamePasswordOk", "Admin", "secret2", null));
+            Assert.True((bool)Priv.Call(form, "UserNamePasswordOk", "admin", AdminPassword, null));
+
+            WelveRen.encryptionKey = Encryption.DecryptEncryptionKey(admin.EncryptedEncryptionKey, "secret2");
+            _captions.Clear();
+            Assert.False((bool)Priv.Call(form, "DBReadEncrypted"));
+            Assert.Equal(new[] { form.TranslatedWelveRen }, _captions);
+        }
+
+        [Fact]
+        public void SettingsCopiedFromAnotherPC_AreDetectedAndKeyedForThisPC()
+        {
+            WelveRen form = Start();
+            AddRecipient(form, "Ann", "1");
+            string xmlPath = Field<string>(form, "settingsPlainTextXMLPath");
+            XmlDocument xml = new XmlDocument();
+            xml.Load(xmlPath);
+            XmlNode system = xml.GetElementsByTagName("User")[0];
+            Assert.Equal("System", system["UserName"].InnerText);
+            system["PasswordHash"].InnerText = Convert.ToBase64String((byte[])Priv.Call(typeof(WelveRen), "GeneratePasswordHash", "another PC"));
+            system["EncryptedKey"].InnerText = Convert.ToBase64String(Encryption.EncryptEncryptionKey(WelveRen.encryptionKey, "another PC"));
+            form.Close();
+            xml.Save(xmlPath);
+            _loginPassword = AdminPassword;
+
+            form = Start();
+
+            Assert.Equal(new[] { form.TranslateSettingsDB("VerifySettingsDatabase"), "UserLogin" }, _captions);
+            Assert.Equal(new[] { "Ann" }, Names(Field<ListView>(form, "RecipientsListView")));
+            form = Start();
+            Assert.Empty(_captions);
+            Assert.Equal(new[] { "Ann" }, Names(Field<ListView>(form, "RecipientsListView")));
+        }
+
+        [Fact]
+        public void Recipient_AddedEditedAndDeletedInTheEncryptedDatabase()
+        {
+            WelveRen form = Start();
+            ListView recipients = Field<ListView>(form, "RecipientsListView");
+            AddRecipient(form, "Ann", "1");
+            Assert.Equal(new[] { "Ann" }, ReadRecipientsBack(form));
+            Assert.False((bool)Priv.Call(form, "RecipientNameUnique", "ANN", recipients.Items.Count));
+
+            recipients.Items[0].Selected = true;
+            _fillRecipient = (textBoxes, checkBoxes) => textBoxes[0].Text = "Ann Lee";
+            Priv.Call(form, "EditRecipientButton_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "Ann Lee" }, ReadRecipientsBack(form));
+
+            recipients.Items[0].Selected = true;
+            Priv.Call(form, "DeleteRecipientButton_Click", null, EventArgs.Empty);
+            Assert.Empty(ReadRecipientsBack(form));
+        }
+
+        [Fact]
+        public void RecipientList_ExportedWithAndWithoutPhoneNumbers()
+        {
+            WelveRen form = Start();
+            AddRecipient(form, "Ann \"A\"", "+44 7700 900123");
+            string path = Path.Combine(Field<string>(form, "_extraFilesPath"), "export.csv");
+            string phoneHeader = Field<ColumnHeader>(form, "MobilePhoneNumberColumnHeader").Text;
+
+            Priv.Call(form, "ExportRecipientList", path, true);
+            string[] lines = File.ReadAllLines(path);
+            Assert.Contains("\"" + phoneHeader + "\"", lines[0]);
+            Assert.StartsWith("\"Ann \"\"A\"\"\",", lines[1]);
+            Assert.Contains("\"+44 7700 900123\"", lines[1]);
+            Assert.Equal(12, lines[1].Split(new[] { "\",\"" }, StringSplitOptions.None).Length);
+
+            Priv.Call(form, "ExportRecipientList", path, false);
+            lines = File.ReadAllLines(path);
+            Assert.Equal(2, lines.Length);
+            Assert.DoesNotContain(phoneHeader, lines[0]);
+            Assert.DoesNotContain("7700", lines[1]);
+            Assert.Equal(11, lines[1].Split(new[] { "\",\"" }, StringSplitOptions.None).Length);
+        }
+
+        [Fact]
+        public void Save_WritesTheSettingsFileAndTheRunEntry()
+        {
+            WelveRen form = Start();
+            CheckBox autoStart = Field<CheckBox>(form, "AutoStartProgramOnStartupCheckBox");
+            Button save = Field<Button>(form, "SaveSettingsButton");
+            autoStart.Checked = true;
+            Assert.True(save.Enabled);
+
+            Priv.Call(form, "SaveSettingsButton_Click", null, EventArgs.Empty);
+
+            Assert.False(save.Enabled);
+            Assert.Contains("<AutoStartEnabled>true</AutoStartEnabled>", File.ReadAllText(Field<string>(form, "settingsPlainTextXMLPath")));
+            Assert.Equal(Application.ExecutablePath, RunEntry(form));
+            autoStart.Checked = false;
+            Priv.Call(form, "SaveSettings");
+            Assert.Null(RunEntry(form));
+        }
+
+        private static object RunEntry(WelveRen form)
+        {
+            using (RegistryKey run = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
+            {
+                return run.GetValue(form.EnglishWelveRen);
+            }
+        }
+
+        [Fact]
+        public void ActivationCode_EmptyOrWrong_DoesNotMatch()
+        {
+            using (WelveRen form = new WelveRen(_suffix))
+            {
+                Assert.False((bool)Priv.Call(form, "ActivationCodeMatch", "WR-000123", ""));
+                Assert.False((bool)Priv.Call(form, "ActivationCodeMatch", "WR-000123", "WR-000123"));
+            }
+        }
+    }
+}
