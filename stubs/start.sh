@@ -17,6 +17,9 @@ if [ -z "$DISPLAY" ]; then
     export DISPLAY=:99
     sleep 1
 fi
+# The web APIs of the SMS providers (Twilio) cannot be reached from here: their requests go to a
+# closed loopback port, so nothing leaves this machine.
+export https_proxy=http://127.0.0.1:9 http_proxy=http://127.0.0.1:9
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 python3 -m smtpd -n -c DebuggingServer 127.0.0.1:2525 > "$RUN_DIR/smtp.log" 2>&1 &
 # Every line appended to server-input.txt goes to the connected messengers.

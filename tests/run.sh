@@ -15,5 +15,6 @@ runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.conso
 # A home of its own: the settings folder (~/.local/share) and the Mono registry start empty, with
 # the Run key that every Windows PC has.
 testHome=$(mktemp -d)
+trap 'rm -rf "$testHome"' EXIT
 mkdir -p "$testHome/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/run"
-HOME="$testHome" MONO_IOMAP=all xvfb-run -a mono "$runner" tests/WelveRen.Tests/bin/Debug/net48/WelveRen.Tests.dll "$@"
+HOME="$testHome" MONO_IOMAP=all xvfb-run -a mono "$runner" tests/WelveRen.Tests/bin/Debug/net48/WelveRen.Tests.dll -noshadow "$@"

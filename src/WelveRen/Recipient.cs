@@ -14,10 +14,8 @@ namespace WelveRen
     {
         private readonly GenericLogFile _swDebugLogFile;
 
-        /// <summary>
-        /// The row's ID, set when the recipient is read or first written.
-        /// </summary>
-        public long ID { get; private set; }
+        // The row's ID, set when the recipient is read or first written.
+        private long _id;
         public string RecipientName { get; set; } = "";
         public bool RecipientEnabled { get; set; }
         public bool SendAlerts { get; set; }
@@ -103,7 +101,7 @@ namespace WelveRen
                                         "[SendAlerts] = @SendAlerts, [SendWarnings] = @SendWarnings, [SendFaults] = @SendFaults, [SendSMS] = @SendSMS, " +
                                         "[SendEMail] = @SendEMail, [TimeControl] = @TimeControl, [JobDescription] = @JobDescription, " +
                                         "[MobilePhoneNumber] = @MobilePhoneNumber, [EMailAddress] = @EMailAddress, [Notes] = @Notes WHERE [ID] = @ID;";
-                    sQCmd.Parameters.Add("@ID", DbType.Int64).Value = ID;
+                    sQCmd.Parameters.Add("@ID", DbType.Int64).Value = _id;
                 }
                 else
                 {
@@ -127,7 +125,7 @@ namespace WelveRen
                 sQCmd.ExecuteNonQuery();
                 if (!update)
                 {
-                    ID = sQConn.LastInsertRowId;
+                    _id = sQConn.LastInsertRowId;
                 }
             }
             catch (SQLiteException ex)
@@ -156,7 +154,7 @@ namespace WelveRen
         public void DBReadEncrypted(SQLiteDataReader reader)
         {
             Encryption encryption = new Encryption(WelveRen.encryptionKey, false);
-            ID = (long)reader["ID"];
+            _id = (long)reader["ID"];
             RecipientName = encryption.DecryptString((string)reader["RecipientName"]);
             RecipientEnabled = (bool)reader["RecipientEnabled"];
             SendAlerts = (bool)reader["SendAlerts"];
@@ -179,7 +177,7 @@ namespace WelveRen
             {
                 sQConn.Open();
                 sQCmd.CommandText = "DELETE FROM [Recipients] WHERE [ID] = @ID;";
-                sQCmd.Parameters.Add("@ID", DbType.Int64).Value = ID;
+                sQCmd.Parameters.Add("@ID", DbType.Int64).Value = _id;
                 sQCmd.ExecuteNonQuery();
             }
             catch (SQLiteException ex)

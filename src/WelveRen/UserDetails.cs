@@ -38,9 +38,9 @@ namespace WelveRen
         {
             _languageStrings = languageStrings;
             Text = caption;
-            userNameTextBox = AddRow("UserName", new TextBox { Name = "UserNameTextBox", Text = userName, ReadOnly = !userNameEditable });
-            newPasswordTextBox = AddRow("NewPassword", new TextBox { Name = "NewPasswordTextBox", UseSystemPasswordChar = !showPassword });
-            confirmPasswordTextBox = AddRow("ConfirmPassword", new TextBox { Name = "ConfirmPasswordTextBox", UseSystemPasswordChar = !showPassword });
+            userNameTextBox = AddRow("UserName", new TextBox { Text = userName, ReadOnly = !userNameEditable });
+            newPasswordTextBox = AddRow("NewPassword", new TextBox { UseSystemPasswordChar = !showPassword });
+            confirmPasswordTextBox = AddRow("ConfirmPassword", new TextBox { UseSystemPasswordChar = !showPassword });
             if (passwordHint != null)
                 AddRow("PasswordHint", new Label { Text = passwordHint });
             AddButtons(() =>

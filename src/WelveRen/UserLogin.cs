@@ -19,8 +19,8 @@ namespace WelveRen
             : base(languageStrings, "", "", mainForm)
         {
             Text = caption;
-            userNameTextBox = AddRow("UserName", new TextBox { Name = "UserNameTextBox", Text = userName, ReadOnly = !userNameEditable });
-            passwordTextBox = AddRow("Password", new TextBox { Name = "PasswordTextBox", UseSystemPasswordChar = passwordMasked });
+            userNameTextBox = AddRow("UserName", new TextBox { Text = userName, ReadOnly = !userNameEditable });
+            passwordTextBox = AddRow("Password", new TextBox { UseSystemPasswordChar = passwordMasked });
             AddButtons(() => { });
         }
     }

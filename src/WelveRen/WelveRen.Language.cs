@@ -31,6 +31,7 @@ namespace WelveRen
             SettingsDBAddDefaultTranslations();
             WindowAddDefaultTranslations();
             ServerAddDefaultTranslations();
+            SettingsAddDefaultTranslations();
             DetailsDialog.AddDefaultTranslations(_languageStrings);
             new EMailSender(_languageStrings).AddDefaultTranslations();
             new SMSSender(_languageStrings).AddDefaultTranslations();
@@ -526,9 +527,16 @@ namespace WelveRen
             MiscSettingsUpdateStatus();
         }
 
+        /// <summary>
+        /// A list can run to hundreds of lines, too long for a message box: it is shown in a window
+        /// of its own that scrolls and lets the lines be copied.
+        /// </summary>
         private void ShowLanguageList(List<string> lines, string caption)
         {
-            MessageBox.Show(lines.Count == 0 ? TranslateMainForm("NoneFound") : string.Join(Environment.NewLine, lines), caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            Form listForm = new Form { Text = caption, ClientSize = new System.Drawing.Size(800, 400) };
+            listForm.Controls.Add(new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill,
+                                                Text = lines.Count == 0 ? TranslateMainForm("NoneFound") : string.Join(Environment.NewLine, lines) });
+            listForm.Show(this);
         }
 
         private void ShowLanguageDatabaseError(Exception ex, string caption)

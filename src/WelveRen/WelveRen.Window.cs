@@ -222,11 +222,13 @@ namespace WelveRen
         }
 
         /// <summary>
-        /// Minimised, the window leaves the task bar for the tray icon.
+        /// Minimised, the window leaves the task bar for the tray icon. Show, on the way back, can
+        /// raise Resize while the window still reads as minimised: the visible tray icon keeps
+        /// that from hiding it again.
         /// </summary>
         private void WelveRen_Resize(object sender, EventArgs e)
         {
-            if (WindowState == FormWindowState.Minimized)
+            if ((WindowState == FormWindowState.Minimized) && !AppNotifyIcon.Visible)
             {
                 Hide();
                 AppNotifyIcon.Visible = true;
@@ -276,15 +278,13 @@ namespace WelveRen
         }
 
         /// <summary>
-        /// This program's module entry as it stands: its own version from InitVersionInformation,
-        /// the rest as the server reports it.
+        /// This program's version, then its module entry as the server reports it.
         /// </summary>
         private void FileAboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
             ModuleInfo.ModuleDetails moduleDetails = ModuleInfo.ModuleInfos[(int)ModuleInfo.Modules.WelveRen];
             MessageBox.Show(TranslatedWelveRen + Environment.NewLine
-                            + TranslateMainForm("AboutVersion") + moduleDetails.Version + Environment.NewLine
-                            + TranslateMainForm("AboutBuildDate") + moduleDetails.BuildDate + Environment.NewLine
+                            + TranslateMainForm("AboutVersion") + versionInformation + Environment.NewLine
                             + TranslateMainForm("AboutSerialNumber") + moduleDetails.SerialNumber + Environment.NewLine
                             + TranslateMainForm("AboutPartNumber") + moduleDetails.PartNumber,
                             HelpAboutToolStripMenuItem.Text.Replace("&", ""), MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -335,14 +335,14 @@ namespace WelveRen
 
         #region version information
 
+        private string versionInformation = "";
+
         /// <summary>
-        /// This program's own version and build date, in its module entry.
+        /// This program's version and the date of its build.
         /// </summary>
         private void InitVersionInformation()
         {
-            ModuleInfo.ModuleDetails moduleDetails = ModuleInfo.ModuleInfos[(int)ModuleInfo.Modules.WelveRen];
-            moduleDetails.Version = Application.ProductVersion;
-            moduleDetails.BuildDate = File.GetLastWriteTime(typeof(WelveRen).Assembly.Location).ToString("yyyy-MM-dd");
+            versionInformation = Application.ProductVersion + " (" + File.GetLastWriteTime(typeof(WelveRen).Assembly.Location).ToString("yyyy-MM-dd") + ")";
         }
 
         #endregion
@@ -354,7 +354,6 @@ namespace WelveRen
         {
             languageTagPrefix = LTPMainForm;
             AddDefaultTranslation("AboutVersion", "SPACES! About box, before the version", "Version: ");
-            AddDefaultTranslation("AboutBuildDate", "SPACES! About box, before the build date", "Build date: ");
             AddDefaultTranslation("AboutSerialNumber", "SPACES! About box, before the serial number", "Serial number: ");
             AddDefaultTranslation("AboutPartNumber", "SPACES! About box, before the part number", "Part number: ");
             AddDefaultTranslation("MiscTestTimeSinceStart", "SPACES! Misc Test, before the time", "Time since start: ");

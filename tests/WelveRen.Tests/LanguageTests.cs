@@ -72,6 +72,7 @@ namespace WelveRen.Tests
             Assert.Equal("Deutsch", languages.Text);
             Priv.Call(_form, "SetAllLanguageStrings");
             Assert.Equal("Sprache", Priv.Get<Label>(_form, "LanguageLabel").Text);
+            Assert.Empty(_strings.UnregisteredTags());
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using BRATEVEL.BTD.Common;
 using BRATEVEL.BTD.Server;
@@ -49,12 +48,32 @@ namespace WelveRen.Tests
 
             log.Write("Alert issued", (ushort)WelveRen.ActivityLoggingCategories.Sent);
 
-            Assert.Equal(Path.Combine(Priv.Get<string>(_form, "activityLogFolderPath"), Path.GetFileName(log.LogFilePath)), log.LogFilePath);
+            Assert.Equal(Priv.Get<string>(_form, "activityLogFolderPath"), Path.GetDirectoryName(log.LogFilePath));
             Assert.Contains(DateTime.Today.ToString("yyyy-MM-dd"), log.LogFilePath);
             Assert.Contains("Alert issued", File.ReadAllText(log.LogFilePath));
             string export = Path.Combine(_folder, "activity.txt");
             Priv.Call(_form, "WriteLogToFile", export, Priv.Get<TextBox>(_form, "ActivityTextBox"), "Export To File");
             Assert.Contains("Alert issued", File.ReadAllText(export));
+        }
+
+        [Fact]
+        public void LogFileChecks_TakesOneLogPerTickToItsNewDatedFile()
+        {
+            Priv.Call(_form, "DBSetPaths");
+            Priv.Call(_form, "SetupSwDebugLogging");
+            Priv.Call(_form, "SetupActivityLogging");
+            GenericLogFile[] logs = { Priv.Get<GenericLogFile>(_form, "_swDebugLogFile"), Priv.Get<GenericLogFile>(_form, "activityLogFile") };
+            foreach (GenericLogFile log in logs)
+            {
+                Priv.Set(log, "_logFileDate", DateTime.Today.AddDays(-1));
+                Priv.Set(log, "LogFilePath", "yesterday.log");
+            }
+
+            Priv.Call(_form, "LogFileChecks");
+            Assert.Contains(DateTime.Today.ToString("yyyy-MM-dd"), logs[0].LogFilePath);
+            Assert.Equal("yesterday.log", logs[1].LogFilePath);
+            Priv.Call(_form, "LogFileChecks");
+            Assert.Contains(DateTime.Today.ToString("yyyy-MM-dd"), logs[1].LogFilePath);
         }
 
         [Fact]
@@ -79,12 +98,14 @@ namespace WelveRen.Tests
         [Fact]
         public void Minimise_GoesToTheTrayAndTheIconBringsItBack()
         {
-            ShowWithoutLoad();
             NotifyIcon notifyIcon = Priv.Get<NotifyIcon>(_form, "AppNotifyIcon");
+            ShowWithoutLoad();
 
+            // Xvfb has no window manager to minimise a window: Mono then keeps the state it is
+            // given instead of asking one, and the Resize that the minimise raises is raised here.
+            Priv.Set(_form, "shown_raised", false);
             _form.WindowState = FormWindowState.Minimized;
-            Application.DoEvents();
-            Console.WriteLine("DBG state=" + _form.WindowState + " icon=" + notifyIcon.Visible + " visible=" + _form.Visible);
+            Priv.Call(_form, "OnResize", EventArgs.Empty);
             Assert.False(_form.Visible);
             Assert.True(notifyIcon.Visible);
 
@@ -114,6 +135,7 @@ namespace WelveRen.Tests
                 StreamReader reader = new StreamReader(client.GetStream(), Encoding.UTF8);
                 Assert.StartsWith(BTDModel.MessagePrefix + "CONNECT,", reader.ReadLine());
 
+                // Close raises FormClosing only for a window that exists.
                 IntPtr handle = _form.Handle;
                 _form.Close();
 

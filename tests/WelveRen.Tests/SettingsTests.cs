@@ -11,8 +11,8 @@ namespace WelveRen.Tests
 {
     /// <summary>
     /// Each test starts the program (Load included) in a settings folder of its own (instance
-    /// suffix); a timer answers the dialogs it shows, as a user would, and records the caption of
-    /// every other box it closes.
+    /// suffix); a timer answers the dialogs it shows, as a user would, and records each dialog's
+    /// type and the caption of every other box, which it closes.
     /// </summary>
     public class SettingsTests : IDisposable
     {
@@ -92,6 +92,15 @@ namespace WelveRen.Tests
 
         private static T Field<T>(WelveRen form, string name) => Priv.Get<T>(form, name);
 
+        /// <summary>
+        /// A list view tracks its selection once its tab has shown it.
+        /// </summary>
+        private static void SelectItem(WelveRen form, string tabPage, string listView, int index)
+        {
+            Field<TabControl>(form, "MainTabControl").SelectedTab = Field<TabPage>(form, tabPage);
+            Field<ListView>(form, listView).Items[index].Selected = true;
+        }
+
         private static string[] Names(ListView listView) => listView.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
 
         private void AddRecipient(WelveRen form, string name, string phone)
@@ -142,7 +151,7 @@ namespace WelveRen.Tests
             WelveRen form = Start();
             _userName = "Bob";
             Priv.Call(form, "AddUserButton_Click", null, EventArgs.Empty);
-            Field<ListView>(form, "UsersListView").Items[1].Selected = true;
+            SelectItem(form, "UsersTabPage", "UsersListView", 1);
             Priv.Call(form, "DeleteUserButton_Click", null, EventArgs.Empty);
 
             form = Start();
@@ -200,12 +209,12 @@ namespace WelveRen.Tests
             Assert.Equal(new[] { "Ann" }, ReadRecipientsBack(form));
             Assert.False((bool)Priv.Call(form, "RecipientNameUnique", "ANN", recipients.Items.Count));
 
-            recipients.Items[0].Selected = true;
+            SelectItem(form, "RecipientsTabPage", "RecipientsListView", 0);
             _fillRecipient = (textBoxes, checkBoxes) => textBoxes[0].Text = "Ann Lee";
             Priv.Call(form, "EditRecipientButton_Click", null, EventArgs.Empty);
             Assert.Equal(new[] { "Ann Lee" }, ReadRecipientsBack(form));
 
-            recipients.Items[0].Selected = true;
+            SelectItem(form, "RecipientsTabPage", "RecipientsListView", 0);
             Priv.Call(form, "DeleteRecipientButton_Click", null, EventArgs.Empty);
             Assert.Empty(ReadRecipientsBack(form));
         }

@@ -18,7 +18,7 @@ namespace BRATEVEL.BTD.Common
         public const string CreateLanguagesTable = "CREATE TABLE Languages (Name TEXT PRIMARY KEY NOT NULL COLLATE NOCASE)";
         public const string CreateTranslationsTable = "CREATE TABLE Translations (Language TEXT NOT NULL COLLATE NOCASE, Tag TEXT NOT NULL, Text TEXT NOT NULL, PRIMARY KEY (Language, Tag))";
         // The language Create writes the default texts under.
-        public const string DefaultLanguageName = "English";
+        private const string DefaultLanguageName = "English";
 
         /// <summary>
         /// The languages in the database, in the order they were added; the first is the fallback.

@@ -175,7 +175,10 @@ namespace BRATEVEL.BTD.Server
                     }
                     catch (Exception ex)
                     {
-                        _swDebugLogFile.Write("LWServer connection error", ex, GenericLogFile.Warning);
+                        if (!_stopping)
+                        {
+                            _swDebugLogFile.Write("LWServer connection error", ex, GenericLogFile.Warning);
+                        }
                     }
                 }
                 _stopEvent.WaitOne(_reconnectDelayms);
