@@ -478,6 +478,9 @@ namespace WelveRen
 
 		private void WelveRen_Shown(object sender, EventArgs e)
 		{
+			// Mono raises Shown even after Load has closed the form.
+			if (!StartupComplete)
+				return;
 			// A page name from the ini file may refer to a tab already removed in IniReadSettings.
 			// In that case the activity log tab is used.
 			if (MainTabControl.TabPages[startupTabPage] != null)
