@@ -206,6 +206,7 @@ namespace WelveRen.Tests
         public void SMS_Twilio_ApiUnreachable_FalseSoTheSenderRetries()
         {
             // Its requests go through a proxy on a closed loopback port: nothing leaves this machine.
+            string proxy = Environment.GetEnvironmentVariable("https_proxy");
             Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:" + ClosedPort());
             try
             {
@@ -215,7 +216,7 @@ namespace WelveRen.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("https_proxy", null);
+                Environment.SetEnvironmentVariable("https_proxy", proxy);
             }
         }
 
