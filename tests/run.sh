@@ -11,7 +11,8 @@ fi
 for project in stubs/*/*.csproj tests/WelveRen.Tests/WelveRen.Tests.csproj; do
     dotnet build "$project" -nologo -v q
 done
-runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
+runner="${packages%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 # A home of its own: the settings folder (~/.local/share) and the Mono registry start empty, with
 # the Run key that every Windows PC has.
 testHome=$(mktemp -d)

@@ -226,20 +226,19 @@ namespace WelveRen
         /// raise Resize while the window still reads as minimised: the visible tray icon keeps
         /// that from hiding it again.
         /// </summary>
+        /// <summary>
+        /// Minimised, the window leaves the taskbar for the tray icon; back to normal (by the icon,
+        /// or by BringToFrontCheck's pop-up on fault), it returns to the taskbar.
+        /// </summary>
         private void WelveRen_Resize(object sender, EventArgs e)
         {
-            if ((WindowState == FormWindowState.Minimized) && !AppNotifyIcon.Visible)
-            {
-                Hide();
-                AppNotifyIcon.Visible = true;
-            }
+            ShowInTaskbar = WindowState != FormWindowState.Minimized;
+            AppNotifyIcon.Visible = !ShowInTaskbar;
         }
 
         private void AppNotifyIcon_MouseClick(object sender, MouseEventArgs e)
         {
-            Show();
             WindowState = FormWindowState.Normal;
-            AppNotifyIcon.Visible = false;
             Activate();
         }
 

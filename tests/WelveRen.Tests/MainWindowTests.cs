@@ -106,13 +106,13 @@ namespace WelveRen.Tests
             Priv.Set(_form, "shown_raised", false);
             _form.WindowState = FormWindowState.Minimized;
             Priv.Call(_form, "OnResize", EventArgs.Empty);
-            Assert.False(_form.Visible);
+            Assert.False(_form.ShowInTaskbar);
             Assert.True(notifyIcon.Visible);
 
             Priv.Call(_form, "AppNotifyIcon_MouseClick", notifyIcon, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-            Application.DoEvents();
-            Assert.True(_form.Visible);
+            Priv.Call(_form, "OnResize", EventArgs.Empty);
             Assert.Equal(FormWindowState.Normal, _form.WindowState);
+            Assert.True(_form.ShowInTaskbar);
             Assert.False(notifyIcon.Visible);
         }
 
