@@ -21,7 +21,8 @@ namespace WelveRen
         protected DetailsDialog(LanguageStrings languageStrings, string captionTag, string captionName, WelveRen mainForm)
         {
             _languageStrings = languageStrings;
-            Text = Translate(captionTag) + captionName;
+            // A null tag: the caller's caption is already translated.
+            Text = (captionTag == null ? "" : Translate(captionTag)) + captionName;
             Icon = mainForm.Icon;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;

@@ -34,10 +34,9 @@ namespace WelveRen
 
         public UserDetails(LanguageStrings languageStrings, WelveRen mainForm, string caption, string userName, bool newPasswordRequired,
                            string passwordHint, bool userNameEditable, bool showPassword, int minimumLength, int maximumLength, PasswordRules passwordRules)
-            : base(languageStrings, "", "", mainForm)
+            : base(languageStrings, null, caption, mainForm)
         {
             _languageStrings = languageStrings;
-            Text = caption;
             userNameTextBox = AddRow("UserName", new TextBox { Text = userName, ReadOnly = !userNameEditable });
             newPasswordTextBox = AddRow("NewPassword", new TextBox { UseSystemPasswordChar = !showPassword });
             confirmPasswordTextBox = AddRow("ConfirmPassword", new TextBox { UseSystemPasswordChar = !showPassword });

@@ -16,9 +16,8 @@ namespace WelveRen
         public string ReturnedPassword => passwordTextBox.Text;
 
         public UserLogin(LanguageStrings languageStrings, WelveRen mainForm, string caption, string userName, bool userNameEditable, bool passwordMasked)
-            : base(languageStrings, "", "", mainForm)
+            : base(languageStrings, null, caption, mainForm)
         {
-            Text = caption;
             userNameTextBox = AddRow("UserName", new TextBox { Text = userName, ReadOnly = !userNameEditable });
             passwordTextBox = AddRow("Password", new TextBox { UseSystemPasswordChar = passwordMasked });
             AddButtons(() => { });
