@@ -222,11 +222,6 @@ namespace WelveRen
         }
 
         /// <summary>
-        /// Minimised, the window leaves the task bar for the tray icon. Show, on the way back, can
-        /// raise Resize while the window still reads as minimised: the visible tray icon keeps
-        /// that from hiding it again.
-        /// </summary>
-        /// <summary>
         /// Minimised, the window leaves the taskbar for the tray icon; back to normal (by the icon,
         /// or by BringToFrontCheck's pop-up on fault), it returns to the taskbar.
         /// </summary>

@@ -58,15 +58,7 @@ namespace BRATEVEL.BTD.Server
             _messageReceived = messageReceived;
             _serverDisconnected = serverDisconnected;
             _serverConnected = serverConnected;
-            NetworkSettings = new ClientNetworkSettings
-            {
-                _broadcastPort = broadcastPort,
-                _connectionPort = connectionPort,
-                _specifyServerAddress = false,
-                _specifiedServerAddress = "",
-                _networkUserName = "",
-                _networkPasswordHash = ""
-            };
+            NetworkSettings = new ClientNetworkSettings { _broadcastPort = broadcastPort, _connectionPort = connectionPort };
         }
 
         public bool Connected { get; private set; }
