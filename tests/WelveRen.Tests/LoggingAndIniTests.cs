@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using BRATEVEL.BTD.AnyClient;
 using BRATEVEL.BTD.Common;
 using BRATEVEL.Common;
 using Xunit;
@@ -18,34 +17,6 @@ namespace WelveRen.Tests
             {
                 Directory.Delete(_folder, true);
             }
-        }
-
-        private static MessageHandling NewMessageHandling(GenericLogFile log)
-        {
-            var messageHandling = new MessageHandling(null, log, null, null, null);
-            messageHandling.MessageHandlerInit();
-            return messageHandling;
-        }
-
-        [Fact]
-        public void Log_WritesOnlyTheLevelsInItsMask()
-        {
-            var textBox = new TextBox();
-            var log = new GenericLogFile(_folder, "SwDebugLog", textBox);
-            var messageHandling = NewMessageHandling(log);
-
-            // MessageHandling writes its receive errors at level 4; the SMS providers at LOG_ERR.
-            log.LogLevels = GenericLogFile.Severe | GenericLogFile.Warning;
-            messageHandling.MessageHandler("FILTERED");
-            log.Write("Vonage details have not been fully setup", GenericLogFile.LOG_ERR);
-            log.LogLevels = ushort.MaxValue;
-            messageHandling.MessageHandler("WRITTEN");
-
-            string file = File.ReadAllText(Path.Combine(_folder, "SwDebugLog" + DateTime.Today.ToString("yyyy-MM-dd") + ".log"));
-            Assert.DoesNotContain("FILTERED", file);
-            Assert.Contains("Vonage details have not been fully setup", file);
-            Assert.Contains("Rx Command Name Error: WRITTEN", file);
-            Assert.Contains("Rx Command Name Error: WRITTEN", textBox.Text);
         }
 
         [Fact]

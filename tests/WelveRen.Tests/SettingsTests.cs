@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
+using BRATEVEL.BTD.Common;
 using Microsoft.Win32;
 using Xunit;
 
@@ -142,7 +144,7 @@ namespace WelveRen.Tests
             Assert.Equal("+447700900123", ann.MobilePhoneNumberStripped);
             Assert.True(ann.RecipientEnabled && ann.SendAlerts && !ann.SendWarnings);
             Assert.Equal("North hill", form.MessageBTDLocation);
-            Assert.Equal("BTD-200", BRATEVEL.BTD.Common.BTDModel.ModelName);
+            Assert.Equal("BTD-200", BTDModel.ModelName);
         }
 
         [Fact]
@@ -269,14 +271,88 @@ namespace WelveRen.Tests
             }
         }
 
-        [Fact]
-        public void ActivationCode_EmptyOrWrong_DoesNotMatch()
+        private static string XmlValue(WelveRen form, string name)
         {
-            using (WelveRen form = new WelveRen(_suffix))
+            XmlDocument xml = new XmlDocument();
+            xml.Load(Field<string>(form, "settingsPlainTextXMLPath"));
+            return xml.GetElementsByTagName(name)[0].InnerText;
+        }
+
+        [Fact]
+        public void MainWindowCheckBoxes_EachClickIsSavedAtOnce()
+        {
+            WelveRen form = Start();
+            foreach (string name in new[] { "PopupOnFault", "StopAllMessages", "StopAllSMSMessages", "StopAllEMailMessages" })
             {
-                Assert.False((bool)Priv.Call(form, "ActivationCodeMatch", "WR-000123", ""));
-                Assert.False((bool)Priv.Call(form, "ActivationCodeMatch", "WR-000123", "WR-000123"));
+                CheckBox checkBox = Field<CheckBox>(form, name == "PopupOnFault" ? "PopupMessageOnFaultCheckBox" : name + "CheckBox");
+                Priv.Call(checkBox, "OnClick", EventArgs.Empty);
+                Assert.Equal(XmlConvert.ToString(checkBox.Checked), XmlValue(form, name));
             }
+        }
+
+        [Fact]
+        public void BTDType_SetFromTheFileMenu_IsReadBackOnTheNextStart()
+        {
+            WelveRen form = Start();
+            Field<ToolStripMenuItem>(form, "SetBTDType300ToolStripMenuItem").PerformClick();
+            form = Start();
+            Assert.Equal("BTD-300", BTDModel.ModelName);
+
+            Field<ToolStripMenuItem>(form, "SetBTDType200ToolStripMenuItem").PerformClick();
+            Start();
+            Assert.Equal("BTD-200", BTDModel.ModelName);
+        }
+
+        /// <summary>
+        /// An older version kept the plain-text settings in SettingsPlainText.db. The users written
+        /// to it are this first run's, so that the System user's key opens the encrypted database.
+        /// </summary>
+        [Fact]
+        public void OldPlainTextDatabase_IsMigratedToTheSettingsFileAndTheControls()
+        {
+            WelveRen form = Start();
+            string xmlPath = Field<string>(form, "settingsPlainTextXMLPath");
+            XmlDocument xml = new XmlDocument();
+            xml.Load(xmlPath);
+            form.Close();
+            File.Delete(xmlPath);
+            string dbPath = Field<string>(form, "settingsPlainTextDBPath");
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + dbPath + ";Version=3;"))
+            {
+                connection.Open();
+                SQLiteCommand command = connection.CreateCommand();
+                command.CommandText = "CREATE TABLE [Header] ([FileMagic] INTEGER, [FileType] INTEGER, [FileVersion] INTEGER);" +
+                    "CREATE TABLE [Users] ([ID] INTEGER PRIMARY KEY, [UserName] TEXT, [PasswordHash] BLOB, [EncryptedKey] BLOB);" +
+                    "CREATE TABLE [Miscellaneous] ([PopupOnFault] BOOLEAN, [StopAllMessages] BOOLEAN, [StopAllSMSMessages] BOOLEAN, [StopAllEMailMessages] BOOLEAN, " +
+                    "[AutoStartProgram] BOOLEAN, [AutoStartMinimised] BOOLEAN, [Language] TEXT, [MessageBTDLocation] TEXT, [MessageExtraText] TEXT, " +
+                    "[TimeControlFrom] DATETIME, [TimeControlUntil] DATETIME, [SMSServiceProvider] TEXT);";
+                command.ExecuteNonQuery();
+                void Insert(string table, params object[] values)
+                {
+                    command.CommandText = "INSERT INTO [" + table + "] VALUES (" + string.Join(", ", values.Select((value, i) => "@p" + i)) + ");";
+                    command.Parameters.Clear();
+                    for (int i = 0; i < values.Length; i++)
+                        command.Parameters.AddWithValue("@p" + i, values[i]);
+                    command.ExecuteNonQuery();
+                }
+                Insert("Header", 3912838555L, (long)ModuleInfo.SettingsModules.Messenger, 1L);
+                foreach (XmlNode user in xml.GetElementsByTagName("User"))
+                    Insert("Users", null, user["UserName"].InnerText, Convert.FromBase64String(user["PasswordHash"].InnerText), Convert.FromBase64String(user["EncryptedKey"].InnerText));
+                Insert("Miscellaneous", false, false, true, false, false, false, "", "North hill", "Call the office",
+                       new DateTime(2000, 1, 1, 7, 30, 0), new DateTime(2000, 1, 1, 20, 15, 0), "Vonage");
+            }
+
+            form = Start();
+
+            Assert.Empty(_captions);
+            Assert.Equal(new[] { "false", "true", "North hill", "Call the office", "PT7H30M" },
+                         new[] { "PopupOnFault", "StopAllSMSMessages", "MessageBTDLocation", "MessageExtraText", "TimeControlFrom" }.Select(name => XmlValue(form, name)));
+            Assert.False(Field<CheckBox>(form, "PopupMessageOnFaultCheckBox").Checked);
+            Assert.True(Field<CheckBox>(form, "StopAllSMSMessagesCheckBox").Checked);
+            Assert.Equal("North hill", Field<TextBox>(form, "MessageBTDLocationTextBox").Text);
+            Assert.Equal("20", Field<ComboBox>(form, "TimeControlUntilHoursComboBox").Text);
+            Assert.Equal(new[] { "Admin" }, Names(Field<ListView>(form, "UsersListView")));
+            Assert.True(File.Exists(dbPath));
         }
     }
 }

@@ -7,7 +7,6 @@ namespace BRATEVEL.BTD.Common
 {
     /// <summary>
     /// Writes time-stamped lines to a TextBox and to a dated file, &lt;folder&gt;/&lt;prefix&gt;yyyy-MM-dd.log.
-    /// A line is written only when its level shares a bit with LogLevels.
     /// </summary>
     public class GenericLogFile
     {
@@ -54,11 +53,6 @@ namespace BRATEVEL.BTD.Common
 
         public OptionFlags TextBoxOptions { get; set; } = OptionFlags.None;
 
-        /// <summary>
-        /// Mask of the levels written; all by default.
-        /// </summary>
-        public ushort LogLevels { get; set; } = ushort.MaxValue;
-
         public string LogFilePath { get; private set; }
 
         public GenericLogFile(string folderPath, string fileNamePrefix, TextBox textBox)
@@ -100,10 +94,6 @@ namespace BRATEVEL.BTD.Common
 
         public void Write(string text, ushort level)
         {
-            if ((level & LogLevels) == 0)
-            {
-                return;
-            }
             string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "  " + text + Environment.NewLine;
             CheckLogFileDate();
             lock (_fileLock)
