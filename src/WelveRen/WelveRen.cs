@@ -479,7 +479,7 @@ namespace WelveRen
 		private void WelveRen_Shown(object sender, EventArgs e)
 		{
 			// Mono raises Shown even after Load has closed the form.
-			if (!StartupComplete)
+			if (IsDisposed)
 				return;
 			// A page name from the ini file may refer to a tab already removed in IniReadSettings.
 			// In that case the activity log tab is used.

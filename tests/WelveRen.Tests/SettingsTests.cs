@@ -263,6 +263,20 @@ namespace WelveRen.Tests
             Assert.Null(RunEntry(form));
         }
 
+        [Fact]
+        public void UnsavedSettings_LeavingTheTabAsksBeforeTheEditIsLost()
+        {
+            WelveRen form = Start();
+            TabControl tabs = Field<TabControl>(form, "MainTabControl");
+            tabs.SelectedTab = Field<TabPage>(form, "SettingsTabPage");
+            Field<TextBox>(form, "MessageBTDLocationTextBox").Text = "North hill";
+            _captions.Clear();
+
+            tabs.SelectedTab = Field<TabPage>(form, "UsersTabPage");
+
+            Assert.Equal(new[] { form.GeneralTranslate("CancelEditDetails") }, _captions);
+        }
+
         private static object RunEntry(WelveRen form)
         {
             using (RegistryKey run = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
