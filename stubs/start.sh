@@ -12,6 +12,12 @@ export RUN_DIR="${RUN_DIR:-$HOME/.lwm-run}"
 export SMS_GATEWAY_DIR="${SMS_GATEWAY_DIR:-$RUN_DIR/sms-gateway}"
 mkdir -p "$RUN_DIR" "$SMS_GATEWAY_DIR" "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/run"
 [ -f "$SMS_GATEWAY_DIR/credit" ] || echo 100 > "$SMS_GATEWAY_DIR/credit"
+# Discovery goes to this machine only, not to the program's default, the network's broadcast address:
+# the ini setting [LWServer] DiscoveryAddress, written when the key is missing.
+ini="${XDG_DATA_HOME:-$HOME/.local/share}/Bratevel/Lightning Works Messenger/WelveRen.ini"
+mkdir -p "$(dirname "$ini")"
+awk '/^[ \t]*\[/ { s = tolower($0) ~ /^[ \t]*\[[ \t]*lwserver[ \t]*\][ \t]*$/ } s && tolower($0) ~ /^[ \t]*discoveryaddress[ \t]*=/ { f = 1 } END { exit !f }' \
+    "$ini" 2>/dev/null || printf '[LWServer]\nDiscoveryAddress=127.0.0.1\n' >> "$ini"
 if [ -z "$DISPLAY" ]; then
     Xvfb :99 >/dev/null 2>&1 &
     export DISPLAY=:99

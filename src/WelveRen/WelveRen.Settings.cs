@@ -81,10 +81,13 @@ namespace WelveRen
         }
 
         /// <summary>
-        /// Handed to the LWServer, which calls it from its own thread when the hosts change.
+        /// Handed to the LWServer, which calls it from its own thread when the hosts change: the file
+        /// is written on the UI thread.
         /// </summary>
         private bool WriteXMLNetworkSettings()
         {
+            if (InvokeRequired)
+                return (bool)Invoke(new Func<bool>(WriteXMLNetworkSettings));
             return WriteSettingsXML();
         }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using BRATEVEL.BTD.Common;
+using BRATEVEL.Common;
 using Microsoft.Win32;
 using Xunit;
 
@@ -86,6 +87,9 @@ namespace WelveRen.Tests
             CloseAll();
             WelveRen started = new WelveRen(_suffix);
             _forms.Add(started);
+            // Load starts discovery: to this machine, never to the network's broadcast address.
+            new IniFile(Path.Combine((string)Priv.Call(started, "IniFileFolderPath"), Path.GetFileNameWithoutExtension(Application.ExecutablePath) + ".ini"))
+                .ReadString("LWServer", "DiscoveryAddress", "127.0.0.1", true);
             _captions.Clear();
             started.Show();
             Assert.DoesNotContain("Program Aborting", _captions);

@@ -33,9 +33,10 @@ namespace BRATEVEL.BTD.Server
         private readonly Action _serverConnected;
 
         /// <summary>
-        /// Where the discovery datagram goes when no server address is specified.
+        /// Where the discovery datagram goes when no server address is specified: by default every
+        /// host of the local network.
         /// </summary>
-        private string _discoveryAddress = "127.0.0.1";
+        private string _discoveryAddress = "255.255.255.255";
         private int _discoveryTimeoutms = 2000;
         private int _heartbeatTimeoutms = 15000;
         private int _reconnectDelayms = 2000;
@@ -189,6 +190,7 @@ namespace BRATEVEL.BTD.Server
             }
             using (UdpClient udpClient = new UdpClient())
             {
+                udpClient.EnableBroadcast = true;
                 udpClient.Client.ReceiveTimeout = _discoveryTimeoutms;
                 byte[] request = Encoding.UTF8.GetBytes(_messagePrefix + "DISCOVER," + _clientName);
                 udpClient.Send(request, request.Length, new IPEndPoint(IPAddress.Parse(_discoveryAddress), settings._broadcastPort));
