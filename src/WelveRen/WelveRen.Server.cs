@@ -416,10 +416,15 @@ namespace WelveRen
         }
 
         /// <summary>
-        /// The status tick and NotificationCheckAll read the check box itself.
+        /// The four override boxes can be used only while the server's states are overridden; the
+        /// status tick and NotificationCheckAll read this check box itself.
         /// </summary>
         private void OverrideServerStatesCheckBox_CheckedChanged(object sender, EventArgs e)
         {
+            OverrideAlertCheckBox.Enabled = OverrideServerStatesCheckBox.Checked;
+            OverrideWarningCheckBox.Enabled = OverrideServerStatesCheckBox.Checked;
+            OverrideCautionCheckBox.Enabled = OverrideServerStatesCheckBox.Checked;
+            OverrideFaultCheckBox.Enabled = OverrideServerStatesCheckBox.Checked;
         }
 
         #endregion Bratevel tab switches

@@ -117,6 +117,20 @@ namespace WelveRen.Tests
         }
 
         [Fact]
+        public void OverrideServerStates_EnablesTheOverrideBoxesWhileTicked()
+        {
+            ShowWithoutLoad();
+            CheckBox overrideServerStates = Priv.Get<CheckBox>(_form, "OverrideServerStatesCheckBox");
+            CheckBox[] overrides = { Priv.Get<CheckBox>(_form, "OverrideAlertCheckBox"), Priv.Get<CheckBox>(_form, "OverrideWarningCheckBox"),
+                Priv.Get<CheckBox>(_form, "OverrideCautionCheckBox"), Priv.Get<CheckBox>(_form, "OverrideFaultCheckBox") };
+
+            overrideServerStates.Checked = true;
+            Assert.All(overrides, box => Assert.True(box.Enabled));
+            overrideServerStates.Checked = false;
+            Assert.All(overrides, box => Assert.False(box.Enabled));
+        }
+
+        [Fact]
         public void Closing_SendsTheDisconnectToTheServer()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
