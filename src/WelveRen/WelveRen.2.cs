@@ -238,12 +238,16 @@ namespace WelveRen
             if (adminMode)
             {
                 this.Height = lastFormHeight;
+                // Under Mono the hidden tab control keeps the distance to the bottom that the
+                // shrink gave it, so its height is set back as well.
+                MainTabControl.Height = lastTabControlHeight;
             }
             else
             {
                 // The full height must be saved before the shrink, because entering admin mode
                 // restores it.
                 lastFormHeight = this.Height;
+                lastTabControlHeight = MainTabControl.Height;
                 // Shrinks the form so its client area ends at the top of the hidden tab control.
                 // For example, with Height 600, ClientSize.Height 561 and MainTabControl.Top 80,
                 // the new height is 600 - 561 + 80 = 119.

@@ -121,6 +121,7 @@ namespace WelveRen
 		private IniFile iniFile;
 		private bool adminMode = false;
 		private int lastFormHeight = 0;
+		private int lastTabControlHeight = 0;
 		public const string DuringReadEncryptedMessage = " during Read encrypted settings file";
 		public const string DuringReadPlainTextMessage = " during Read plain text settings file";
 		public string settingsPlainTextXMLPath = "";
@@ -326,6 +327,7 @@ namespace WelveRen
 			bool Error = false;
 			bool ErrorLangMissng = false;
 			lastFormHeight = Height;
+			lastTabControlHeight = MainTabControl.Height;
 			BTDModel.SetBTDModel(BTDModel.SensorModels.NotSet);
 			IniReadSettings();
 			AlignMeCentreScreen();

@@ -96,6 +96,32 @@ namespace WelveRen.Tests
         }
 
         [Fact]
+        public void AdminMode_LeftAtLoadComesBackWithTheTabsInsideTheWindow()
+        {
+            Priv.Set(_form, "_languageStrings", new LanguageStrings());
+            TabControl tabs = Priv.Get<TabControl>(_form, "MainTabControl");
+            int bottomDistance = 0;
+            // A later start: Load leaves admin mode, as the program's Load does.
+            EventHandlerList events = Priv.Get<EventHandlerList>(_form, "Events");
+            events[Priv.Get<object>(typeof(Form), "LoadEvent")] = null;
+            _form.Load += (sender, e) =>
+            {
+                bottomDistance = _form.ClientSize.Height - tabs.Bottom;
+                Priv.Call(_form, "SetAdminMode", false);
+            };
+            _form.Show();
+            Application.DoEvents();
+
+            for (int i = 0; i < 2; i++)
+            {
+                Priv.Call(_form, "SetAdminMode", true);
+                Assert.Equal(bottomDistance, _form.ClientSize.Height - tabs.Bottom);
+                Priv.Call(_form, "SetAdminMode", false);
+                Assert.Equal(tabs.Top, _form.ClientSize.Height);
+            }
+        }
+
+        [Fact]
         public void Minimise_GoesToTheTrayAndTheIconBringsItBack()
         {
             NotifyIcon notifyIcon = Priv.Get<NotifyIcon>(_form, "AppNotifyIcon");
