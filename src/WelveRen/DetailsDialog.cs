@@ -45,14 +45,17 @@ namespace WelveRen
             return control;
         }
 
+        protected void AddButtons(Action applyEdits) => AddButtons(() => { applyEdits(); return true; });
+
         /// <summary>
-        /// OK runs applyEdits and closes; Cancel and the close box close without it.
+        /// OK runs applyEdits and closes unless it returns false; Cancel and the close box close without it.
         /// </summary>
-        protected void AddButtons(Action applyEdits)
+        protected void AddButtons(Func<bool> applyEdits)
         {
-            Button okButton = new Button { Text = Translate("OK"), DialogResult = DialogResult.OK, Left = 264, Top = nextTop + 10 };
+            Button okButton = new Button { Text = Translate("OK"), Left = 264, Top = nextTop + 10 };
             Button cancelButton = new Button { Text = Translate("Cancel"), DialogResult = DialogResult.Cancel, Left = 345, Top = nextTop + 10 };
-            okButton.Click += (sender, e) => applyEdits();
+            // Set only when accepted: under Mono, setting DialogResult closes the dialog at once.
+            okButton.Click += (sender, e) => { if (applyEdits()) DialogResult = DialogResult.OK; };
             Controls.Add(okButton);
             Controls.Add(cancelButton);
             AcceptButton = okButton;

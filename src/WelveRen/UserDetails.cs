@@ -60,8 +60,9 @@ namespace WelveRen
                 {
                     MessageBox.Show(error, Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     // Keeps the dialog open.
-                    DialogResult = DialogResult.None;
+                    return false;
                 }
+                return true;
             });
         }
 

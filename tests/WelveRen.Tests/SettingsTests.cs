@@ -26,6 +26,8 @@ namespace WelveRen.Tests
         private readonly List<string> _captions = new List<string>();
         private string _loginPassword = "admin";
         private string _userName = "Admin";
+        // New password and confirmation typed into the next user details dialogs; then AdminPassword twice.
+        private readonly Queue<string[]> _typedPasswords = new Queue<string[]>();
         private Action<List<TextBox>, List<CheckBox>> _fillRecipient;
 
         public SettingsTests()
@@ -46,7 +48,8 @@ namespace WelveRen.Tests
 
         private void AnswerDialogs()
         {
-            foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList())
+            // The topmost only: a box shown by a dialog's OK has the dialog beneath it.
+            foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(form => form.Modal).Reverse().Take(1).ToList())
             {
                 List<TextBox> textBoxes = dialog.Controls.OfType<TextBox>().ToList();
                 if (dialog is UserLogin)
@@ -56,8 +59,10 @@ namespace WelveRen.Tests
                 }
                 else if (dialog is UserDetails)
                 {
+                    string[] typed = _typedPasswords.Count > 0 ? _typedPasswords.Dequeue() : new[] { AdminPassword, AdminPassword };
                     textBoxes[0].Text = _userName;
-                    textBoxes[1].Text = textBoxes[2].Text = AdminPassword;
+                    textBoxes[1].Text = typed[0];
+                    textBoxes[2].Text = typed[1];
                 }
                 else if (dialog is RecipientDetails)
                 {
@@ -70,7 +75,8 @@ namespace WelveRen.Tests
                     continue;
                 }
                 _captions.Add(dialog.GetType().Name);
-                dialog.AcceptButton.PerformClick();
+                // After this tick: a box that OK shows is answered by the next one (Mono fires no tick inside a tick).
+                dialog.BeginInvoke(new Action(dialog.AcceptButton.PerformClick));
             }
         }
 
@@ -131,8 +137,12 @@ namespace WelveRen.Tests
         [Fact]
         public void FirstRunCreatesTheSettings_SecondStartReadsThemBack()
         {
+            // Mismatched, then too short: each is refused with the dialog left open, and the third OK creates the user.
+            _typedPasswords.Enqueue(new[] { AdminPassword, "secret2" });
+            _typedPasswords.Enqueue(new[] { "short", "short" });
             WelveRen form = Start();
-            Assert.Equal(new[] { "UserLogin", "UserDetails" }, _captions);
+            string newUserDetails = form.TranslateUsersTab("NewUserDetailsDialogCaption");
+            Assert.Equal(new[] { "UserLogin", "UserDetails", newUserDetails, "UserDetails", newUserDetails, "UserDetails" }, _captions);
             _userName = "Bob";
             Priv.Call(form, "AddUserButton_Click", null, EventArgs.Empty);
             AddRecipient(form, "Ann", "+44 7700 900-123");
