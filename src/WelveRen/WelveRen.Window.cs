@@ -212,28 +212,54 @@ namespace WelveRen
 
         /// <summary>
         /// Runs after WelveRen_Load. An instance started with /I:suffix gets the title that
-        /// Program.Main looks for.
+        /// Program.Main looks for. Mono raises Load again each time ShowInTaskbar makes the window
+        /// anew; the start-up runs once.
         /// </summary>
         protected override void OnLoad(EventArgs e)
         {
+            if (StartupComplete)
+                return;
             base.OnLoad(e);
             if (InstanceSuffix != "")
                 Text = Text + " - " + InstanceSuffix;
         }
 
         /// <summary>
+        /// Under Mono, a window shown minimised while Load runs is waited for in vain: Load's start
+        /// minimised shows it normal, and minimises it once Load is done.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            bool minimised = value && !StartupComplete && WindowState == FormWindowState.Minimized;
+            if (minimised)
+                WindowState = FormWindowState.Normal;
+            base.SetVisibleCore(value);
+            if (minimised)
+                BeginInvoke(new Action(() => WindowState = FormWindowState.Minimized));
+        }
+
+        /// <summary>
         /// Minimised, the window leaves the taskbar for the tray icon; back to normal (by the icon,
-        /// or by BringToFrontCheck's pop-up on fault), it returns to the taskbar.
+        /// or by BringToFrontCheck's pop-up on fault), it returns to the taskbar. Mono raises no
+        /// Resize on a restore, so those two call it. Mono hides the icon by unmapping it, still
+        /// docked, and the tray (icewm) takes a dock request for a docked icon as an undock: shown
+        /// once more before it is hidden, it undocks, so the next minimise docks it anew.
         /// </summary>
         private void WelveRen_Resize(object sender, EventArgs e)
         {
             ShowInTaskbar = WindowState != FormWindowState.Minimized;
+            if (ShowInTaskbar && AppNotifyIcon.Visible)
+            {
+                AppNotifyIcon.Visible = false;
+                AppNotifyIcon.Visible = true;
+            }
             AppNotifyIcon.Visible = !ShowInTaskbar;
         }
 
         private void AppNotifyIcon_MouseClick(object sender, MouseEventArgs e)
         {
             WindowState = FormWindowState.Normal;
+            WelveRen_Resize(sender, e);
             Activate();
         }
 
@@ -256,6 +282,7 @@ namespace WelveRen
         /// </summary>
         private void WelveRen_FormClosing(object sender, FormClosingEventArgs e)
         {
+            AppNotifyIcon.Visible = false;
             eMailSender?.StopEMailSenderHandler();
             sMSSender?.StopSMSSenderHandler();
             if (_lWServer != null)

@@ -722,9 +722,12 @@ namespace WelveRen
                         // The edge has already been consumed, so the next tick does not call
                         // Activate or BringToFront for this same fault.
                         WindowState = FormWindowState.Normal;                     //un-minimise if was minimised, no need to process anything else this cycle
+                        WelveRen_Resize(this, EventArgs.Empty);
                         return;
                     }
 
+                    // Under Mono, a window that icewm minimised reads as normal: Activate restores it.
+                    WelveRen_Resize(this, EventArgs.Empty);
                     Activate();
                     BringToFront();
                 }

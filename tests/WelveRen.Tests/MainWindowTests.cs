@@ -122,23 +122,64 @@ namespace WelveRen.Tests
         }
 
         [Fact]
-        public void Minimise_GoesToTheTrayAndTheIconBringsItBack()
+        public void Minimise_GoesToTheTrayAndTheIconOrAFaultBringsItBack()
         {
             NotifyIcon notifyIcon = Priv.Get<NotifyIcon>(_form, "AppNotifyIcon");
-            ShowWithoutLoad();
+            Priv.Call(_form, "SetDefaultMiscSettings");
+            Priv.Set(_form, "_lWServer", new LWServer(BTDModel.MessagePrefix, 0, 0, "MESSENGER", null, () => true, message => { }, () => { }, () => { }));
+            Priv.Set(_form, "BTDConnected", true);
+            Priv.Set(_form, "sMSSender", Activator.CreateInstance(typeof(WelveRen).Assembly.GetType("WelveRen.SMSSender"), (LanguageStrings)null));
+            Priv.Set(_form, "eMailSender", Activator.CreateInstance(typeof(WelveRen).Assembly.GetType("WelveRen.EMailSender"), (LanguageStrings)null));
 
-            // Xvfb has no window manager to minimise a window: Mono then keeps the state it is
-            // given instead of asking one, and the Resize that the minimise raises is raised here.
-            Priv.Set(_form, "shown_raised", false);
+            // Xvfb has no window manager to minimise a shown window: this one is not shown, and
+            // the Resize that a minimise raises is raised here. Mono raises none on a restore.
+            foreach (Action restore in new Action[] {
+                () => Priv.Call(_form, "AppNotifyIcon_MouseClick", notifyIcon, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)),
+                // The server link is down: a fault.
+                () => Priv.Call(_form, "BringToFrontCheck"),
+                // The detector is lost: a fault, while Mono reads a window that icewm minimised as normal.
+                () => { _form.WindowState = FormWindowState.Normal; Priv.Set(_form, "BTDConnected", false); Priv.Call(_form, "BringToFrontCheck"); } })
+            {
+                _form.WindowState = FormWindowState.Minimized;
+                Priv.Call(_form, "OnResize", EventArgs.Empty);
+                Assert.False(_form.ShowInTaskbar);
+                Assert.True(notifyIcon.Visible);
+
+                restore();
+                Assert.Equal(FormWindowState.Normal, _form.WindowState);
+                Assert.True(_form.ShowInTaskbar);
+                Assert.False(notifyIcon.Visible);
+            }
+        }
+
+        [Fact]
+        public void Restore_MakesTheWindowAnewWithoutRunningTheStartUpAgain()
+        {
+            ShowWithoutLoad();
+            Priv.Set(_form, "StartupComplete", true);
+            int loads = 0;
+            _form.Load += (sender, e) => loads++;
+            // As a minimise leaves it: Xvfb has no window manager to minimise a shown window.
+            _form.ShowInTaskbar = false;
+            Application.DoEvents();
+
+            Priv.Call(_form, "AppNotifyIcon_MouseClick", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+            Application.DoEvents();
+            Assert.True(_form.ShowInTaskbar);
+            Assert.Equal(0, loads);
+        }
+
+        [Fact]
+        public void Closing_HidesTheTrayIconSoTheProcessEnds()
+        {
+            NotifyIcon notifyIcon = Priv.Get<NotifyIcon>(_form, "AppNotifyIcon");
             _form.WindowState = FormWindowState.Minimized;
             Priv.Call(_form, "OnResize", EventArgs.Empty);
-            Assert.False(_form.ShowInTaskbar);
             Assert.True(notifyIcon.Visible);
 
-            Priv.Call(_form, "AppNotifyIcon_MouseClick", notifyIcon, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-            Priv.Call(_form, "OnResize", EventArgs.Empty);
-            Assert.Equal(FormWindowState.Normal, _form.WindowState);
-            Assert.True(_form.ShowInTaskbar);
+            // Close raises FormClosing only for a window that exists.
+            IntPtr handle = _form.Handle;
+            _form.Close();
             Assert.False(notifyIcon.Visible);
         }
 
