@@ -188,6 +188,11 @@ namespace WelveRen
 
         public bool ActionWARNING(int cautionState, int warningState, int alertState)
         {
+            // With the override ticked, the override boxes hold the three states.
+            if (OverrideServerStatesCheckBox.Checked == true)
+            {
+                return true;
+            }
             _CautionActive = cautionState != 0;
             WarningActive = warningState != 0;
             AlertActive = alertState != 0;
@@ -417,7 +422,7 @@ namespace WelveRen
 
         /// <summary>
         /// The four override boxes can be used only while the server's states are overridden; the
-        /// status tick and NotificationCheckAll read this check box itself.
+        /// status tick, NotificationCheckAll and ActionWARNING read this check box itself.
         /// </summary>
         private void OverrideServerStatesCheckBox_CheckedChanged(object sender, EventArgs e)
         {

@@ -195,6 +195,16 @@ namespace WelveRen.Tests
             Assert.All(overrides, box => Assert.True(box.Enabled));
             overrideServerStates.Checked = false;
             Assert.All(overrides, box => Assert.False(box.Enabled));
+
+            // While ticked, the server's WARNING leaves the states to the override boxes.
+            ServerLinkTests.SetUpMessageHandling(_form, new GenericLogFile(_folder, "debug", null));
+            overrideServerStates.Checked = true;
+            overrides[0].Checked = true;
+            Priv.Call(_form, "HandleMessageFromServer", "WARNING:,0,0,0,0,0");
+            Assert.True(Priv.Get<bool>(_form, "AlertActive"));
+            overrideServerStates.Checked = false;
+            Priv.Call(_form, "HandleMessageFromServer", "WARNING:,0,0,0,0,0");
+            Assert.False(Priv.Get<bool>(_form, "AlertActive"));
         }
 
         [Fact]
