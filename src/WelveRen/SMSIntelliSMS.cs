@@ -365,7 +365,7 @@ namespace WelveRen
 
         public override void EditDetails(LanguageStrings languageStrings, WelveRen mainForm)
         {
-            SMSIntelliSMSDetails Dlg = new SMSIntelliSMSDetails(languageStrings, this, mainForm);
+            using SMSIntelliSMSDetails Dlg = new SMSIntelliSMSDetails(languageStrings, this, mainForm);
 
             // Any result other than Cancel saves the settings; a cancelled dialog writes nothing
             // to the database.

@@ -101,8 +101,10 @@ namespace WelveRen
                     while (providerConnectionState != SMSSenderState.Exiting)
                     {
                         // While messages are stopped, the last status is reset to Unknown on every
-                        // pass, so a NetworkError never triggers the fast idle retry check.
-                        if (mainForm.StopAllMessages || mainForm.StopAllSMSMessages)
+                        // idle pass, so a NetworkError never triggers the fast idle retry check. A
+                        // message being retried keeps its NetworkError, so it is retried again once
+                        // messages are allowed.
+                        if ((mainForm.StopAllMessages || mainForm.StopAllSMSMessages) && providerConnectionState == SMSSenderState.Idle)
                         {
                             LastSendStatus = SendStatus.Unknown;
                         }

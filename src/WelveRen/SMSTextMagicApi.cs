@@ -316,7 +316,7 @@ namespace WelveRen
 
         public override void EditDetails(LanguageStrings languageStrings, WelveRen mainForm)
         {
-            var SMSTMApiDetailsForm = new SMSTextMagicApiDetails(languageStrings, this, mainForm);
+            using var SMSTMApiDetailsForm = new SMSTextMagicApiDetails(languageStrings, this, mainForm);
 
             // Only a confirmed dialog is saved; on Cancel nothing is written to the database.
             if (SMSTMApiDetailsForm.ShowDialog(mainForm) == DialogResult.Cancel)

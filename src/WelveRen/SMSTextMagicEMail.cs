@@ -261,7 +261,7 @@ namespace WelveRen
         /// </summary>
         public override void EditDetails(LanguageStrings languageStrings, WelveRen mainForm)
         {
-            SMSTextMagicEMailDetails SMSTextMagicEMailDetails = new SMSTextMagicEMailDetails(languageStrings, this, mainForm);
+            using SMSTextMagicEMailDetails SMSTextMagicEMailDetails = new SMSTextMagicEMailDetails(languageStrings, this, mainForm);
 
             if (SMSTextMagicEMailDetails.ShowDialog(mainForm) == DialogResult.Cancel)
             {

@@ -525,7 +525,7 @@ namespace WelveRen
         /// </summary>
         public override void EditDetails(LanguageStrings languageStrings, WelveRen mainForm)
         {
-            SMSTwilioDetails SMSTwilioDetails = new SMSTwilioDetails(languageStrings, this, mainForm);
+            using SMSTwilioDetails SMSTwilioDetails = new SMSTwilioDetails(languageStrings, this, mainForm);
 
             if (SMSTwilioDetails.ShowDialog(mainForm) == DialogResult.Cancel)
             {

@@ -413,7 +413,7 @@ namespace WelveRen
 
         public override void EditDetails(LanguageStrings languageStrings, WelveRen mainForm)
         {
-            var frm = new SMSVonageDetails(languageStrings, this, mainForm);
+            using var frm = new SMSVonageDetails(languageStrings, this, mainForm);
 
             var ret = frm.ShowDialog(mainForm);
 

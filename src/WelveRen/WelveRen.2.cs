@@ -300,7 +300,7 @@ namespace WelveRen
                         if (!WriteUsersDetailsXML())
                         {
                             InitialisationError(TranslateSettingsDB("ErrorCreatingSettingsDatabase"), TranslateSettingsDB("CreatingSettingsDatabaseForTheFirstTime"));
-                            return false;
+                            break;
                         }
                         if (!DBCreateEncrypted())
                         {
@@ -323,7 +323,7 @@ namespace WelveRen
                         if (!WriteUsersDetailsXML())
                         {
                             MessageBoxDBWriteError();
-                            return false;
+                            break;
                         }
                     }
 
@@ -426,7 +426,7 @@ namespace WelveRen
                     if (!WriteUsersDetailsXML())
                     {
                         MessageBoxDBWriteError();
-                        return;
+                        break;
                     }
                     break;
                 }
@@ -759,12 +759,14 @@ namespace WelveRen
         private void EditEmailServerDetailsButton_Click(object sender, EventArgs e)
         {
             EditEMailServerDetails();
+            // The TextMagic e-mail provider sends its SMSs through this server, so both senders are told.
+            eMailSender.EnableSettingsChanged();
             sMSSender.EnableSettingsChanged();
         }
 
         private void EditEMailServerDetails()
         {
-            EMailServerDetails eMailServerDetails = new EMailServerDetails(_languageStrings, eMailServer, this);
+            using EMailServerDetails eMailServerDetails = new EMailServerDetails(_languageStrings, eMailServer, this);
 
             if (eMailServerDetails.ShowDialog(this) == System.Windows.Forms.DialogResult.Cancel)
             {
@@ -822,7 +824,7 @@ namespace WelveRen
 
             // The registry Run entry is updated even when the XML write above failed.
             object test;
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            using RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             test = rk.GetValue(EnglishWelveRen);
             if (miscSettings.AutoStartProgram)
             {
@@ -848,7 +850,7 @@ namespace WelveRen
         /// </summary>
         private void CheckAutoStart()
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            using RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             object test = rk.GetValue(EnglishWelveRen);
             if (miscSettings.AutoStartProgram)
             {

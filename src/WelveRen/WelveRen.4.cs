@@ -394,6 +394,7 @@ namespace WelveRen
             {
                 //Ensure disposal if something goes wrong
                 sQCmd.Dispose();
+                sQConn.Close();
                 GC.Collect();
             }
             return true;

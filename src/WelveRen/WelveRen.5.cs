@@ -212,9 +212,10 @@ namespace WelveRen
 
 					while (serverConnectionState != EMailSenderState.Exiting)
 					{
-						// While stopped, the status is reset to Unknown, so the network-error
-						// retry branch in CheckMessageQueues does not fire.
-						if (mainForm.StopAllMessages || mainForm.StopAllEMailMessages)
+						// While stopped and idle, the status is reset to Unknown, so the network-error
+						// retry branch in CheckMessageQueues does not fire. A message being retried
+						// keeps its NetworkError, so it is retried again once messages are allowed.
+						if ((mainForm.StopAllMessages || mainForm.StopAllEMailMessages) && serverConnectionState == EMailSenderState.Idle)
 						{
 							LastSendStatus = SendStatus.Unknown;
 						}

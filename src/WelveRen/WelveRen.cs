@@ -610,7 +610,7 @@ namespace WelveRen
 					includePhoneDetails = true;
 					break;
 			}
-			SaveFileDialog saveFileDialog = new SaveFileDialog();
+			using SaveFileDialog saveFileDialog = new SaveFileDialog();
 			// An empty remembered path starts the dialog in the user's documents folder, otherwise
 			// in the folder of the last export.
 			if (exportRecipientsPath.Trim() == "")

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Concurrent;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BRATEVEL.BTD.Common;
@@ -220,6 +223,56 @@ namespace WelveRen.Tests
             }
         }
 
+        /// <summary>
+        /// Starts the sender on one queued alert whose first try fails with a network error, stops
+        /// its messages for a moment, then makes the server reachable for the retry.
+        /// </summary>
+        private void RetryAfterABriefStop(string senderName, string stopSwitch, object server, Action makeReachable, Func<bool> delivered)
+        {
+            object sender = NewSender(senderName);
+            Priv.Set(sender, "startupDelayms", 0);
+            Priv.Set(sender, "retryIntervalSeconds", 1);
+            Priv.Set(sender, "messageQueuesCheckms", 50);
+            SourceDestInfo[] queues = Enumerable.Range(0, 3).Select(i => new SourceDestInfo(_languageStrings, tag => tag, senderName == "EMailSender", (WelveRen.NotificationTypes)i, 7200, _log)).ToArray();
+            Priv.Get<BlockingCollection<Recipient>>(queues[0], "OnQueue").Add(_recipient);
+            Priv.Call(sender, "Start" + senderName + "Handler", queues[0], queues[1], queues[2], server);
+            try
+            {
+                ServerLinkTests.WaitFor(() => Priv.Get<object>(sender, "LastSendStatus").ToString() == "NetworkError");
+                object miscSettings = Priv.Get<MiscSettings>(_form, "miscSettings");
+                Priv.Set(miscSettings, stopSwitch, true);
+                Priv.Set(_form, "miscSettings", miscSettings);
+                Thread.Sleep(300);
+                Priv.Set(miscSettings, stopSwitch, false);
+                Priv.Set(_form, "miscSettings", miscSettings);
+                makeReachable();
+
+                ServerLinkTests.WaitFor(delivered);
+                Assert.True(delivered());
+            }
+            finally
+            {
+                Priv.Call(sender, "Stop" + senderName + "Handler");
+            }
+        }
+
+        [Fact]
+        public void EMail_NetworkError_RetriedWhenMessagesAreAllowedAgainAfterABriefStop()
+        {
+            using (SmtpListener smtp = new SmtpListener())
+            {
+                EMailServer eMailServer = NewEMailServer(ClosedPort());
+                RetryAfterABriefStop("EMailSender", "StopAllEMailMessages", eMailServer, () => eMailServer.Port = smtp.Port, () => smtp.Received.Contains("RCPT TO:<ann@example.com>"));
+            }
+        }
+
+        [Fact]
+        public void SMS_NetworkError_RetriedWhenMessagesAreAllowedAgainAfterABriefStop()
+        {
+            Environment.SetEnvironmentVariable("SMS_GATEWAY_DIR", Path.Combine(_folder, "absent"));
+            RetryAfterABriefStop("SMSSender", "StopAllSMSMessages", NewProvider("Vonage"), () => Environment.SetEnvironmentVariable("SMS_GATEWAY_DIR", _gateway), () => Outbox().Length == 1);
+        }
+
         [Theory]
         [InlineData("IntelliSMS")]
         [InlineData("Vonage")]
@@ -297,6 +350,31 @@ namespace WelveRen.Tests
                 command.CommandText = "SELECT [Password] FROM [EMailServer];";
                 Assert.NotEqual("pa55", (string)command.ExecuteScalar());
                 command.Connection.Close();
+            }
+        }
+
+        [DllImport("libc")]
+        private static extern long readlink(string path, byte[] buffer, ulong size);
+
+        private static bool HeldOpen(string path)
+        {
+            byte[] buffer = new byte[4096];
+            return Enumerable.Range(0, 1024).Select(fd => readlink("/proc/self/fd/" + fd, buffer, (ulong)buffer.Length))
+                             .Any(length => length > 0 && Encoding.UTF8.GetString(buffer, 0, (int)length) == path);
+        }
+
+        [Fact]
+        public void Database_TableExistenceCheck_LeavesTheDatabaseClosed()
+        {
+            using (SQLiteCommand command = OpenDatabase())
+            {
+                command.Connection.Close();
+                SMSVonage vonage = (SMSVonage)NewProvider("Vonage");
+                Assert.True(vonage.DBWriteEncrypted());
+
+                Assert.True(_form.DBEncryptedTableExists(vonage.DBTableName));
+                Assert.False(_form.DBEncryptedTableExists("Absent"));
+                Assert.False(HeldOpen(WelveRen.settingsEncryptedDBPath));
             }
         }
 

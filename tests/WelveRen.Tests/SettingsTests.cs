@@ -319,6 +319,23 @@ namespace WelveRen.Tests
         }
 
         [Fact]
+        public void EMailServerDetailsEdited_TheEMailSenderChecksTheServerAgain()
+        {
+            WelveRen form = Start();
+            string activityLog = Field<GenericLogFile>(form, "activityLogFile").LogFilePath;
+            Func<int> checks = () => File.ReadAllLines(activityLog).Count(line => line.EndsWith("Sent Network check to EMail server"));
+            // The sender's first check, after its start-up delay.
+            ServerLinkTests.WaitFor(() => checks() == 1);
+            _captions.Clear();
+
+            Priv.Call(form, "EditEmailServerDetailsButton_Click", null, EventArgs.Empty);
+
+            Assert.Equal(new[] { "EMail Server Details" }, _captions);
+            ServerLinkTests.WaitFor(() => checks() == 2);
+            Assert.Equal(2, checks());
+        }
+
+        [Fact]
         public void BTDType_SetFromTheFileMenu_IsReadBackOnTheNextStart()
         {
             WelveRen form = Start();
