@@ -426,7 +426,6 @@ namespace WelveRen
                     if (!WriteUsersDetailsXML())
                     {
                         MessageBoxDBWriteError();
-                        break;
                     }
                     break;
                 }
