@@ -6,8 +6,6 @@ using System.Data.SQLite;
 using System.Data;
 using Microsoft.Win32;
 using System.Globalization;
-using System.Data.SQLite;
-using System.Data;
 using BRATEVEL.BTD.AnyClient;
 using BRATEVEL.BTD.Common;
 using BRATEVEL.XMLClientSettings;
