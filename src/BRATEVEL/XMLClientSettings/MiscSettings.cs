@@ -14,7 +14,7 @@ namespace BRATEVEL.XMLClientSettings
         public string BTDModelName;
         public bool PopupOnFault;
         /// <summary>
-        /// Going by the names, this switch covers both channels, while the two fields below stop
+        /// This switch covers both channels, while the two fields below stop
         /// SMS or e-mail separately.
         /// </summary>
         public bool StopAllMessages;

@@ -102,13 +102,13 @@ namespace BRATEVEL.BTD.AnyClient
     };
 
     /// <summary>
-    /// Self-test response values. The rail fields are named in millivolts, and the two flag words
+    /// Self-test response values. The rail fields are in millivolts, and the two flag words
     /// are decoded with STStatusBits1 and STStatusBits2.
     /// </summary>
     public struct SelftestInfoStruct
     {
         /// <summary>
-        /// Value in millivolts going by the field name, so a 2.5 V rail reads as about 2500.
+        /// Value in millivolts, so a 2.5 V rail reads as about 2500.
         /// </summary>
         public int VoltageRail2Point5mv;
         public int VoltageRail1Point2mv;

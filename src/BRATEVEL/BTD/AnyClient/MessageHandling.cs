@@ -236,13 +236,13 @@ namespace BRATEVEL.BTD.AnyClient
         {
             int i = 1;
             ref var btdConfig = ref _getBtdConfiguration();
-            var adminCode = splitStrings[i++];
-            var command = splitStrings[i++];
-            var response = splitStrings[i++];
+            var commandName = splitStrings[i++];
+            var commandResult = splitStrings[i++];
+            var extraInfo = splitStrings[i++];
             // The operating mode is stored before the acknowledgement is passed on, so the action
             // already sees the new mode.
             btdConfig.operatingMode = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            return _messageActions.ActionBTDCommandACK(adminCode, command, response);
+            return _messageActions.ActionBTDCommandACK(commandName, commandResult, extraInfo);
         }
 
         private bool CmdOFFSET(string[] splitStrings)
@@ -292,17 +292,17 @@ namespace BRATEVEL.BTD.AnyClient
 
         private bool CmdEEPROM(string[] splitStrings)
         {
-            var chunk = int.Parse(splitStrings[1], CultureInfo.InvariantCulture);
-            var percent = int.Parse(splitStrings[2], CultureInfo.InvariantCulture);
-            var state = splitStrings[3];
-            return _messageActions.ActionEEPROM(chunk, percent, state);
+            var varNo = int.Parse(splitStrings[1], CultureInfo.InvariantCulture);
+            var varType = int.Parse(splitStrings[2], CultureInfo.InvariantCulture);
+            var varValue = splitStrings[3];
+            return _messageActions.ActionEEPROM(varNo, varType, varValue);
         }
         private bool CmdDFEEPROM(string[] splitStrings)
         {
-            var chunk = int.Parse(splitStrings[1], CultureInfo.InvariantCulture);
-            var percent = int.Parse(splitStrings[2], CultureInfo.InvariantCulture);
-            var state = splitStrings[3];
-            return _messageActions.ActionDFEEPROM(chunk, percent, state);
+            var varNo = int.Parse(splitStrings[1], CultureInfo.InvariantCulture);
+            var varType = int.Parse(splitStrings[2], CultureInfo.InvariantCulture);
+            var varValue = splitStrings[3];
+            return _messageActions.ActionDFEEPROM(varNo, varType, varValue);
         }
 
         private bool CmdDFDATA(string[] splitStrings)
@@ -648,17 +648,17 @@ namespace BRATEVEL.BTD.AnyClient
                  CultureInfo.InvariantCulture);
             btdConfig.configFlags = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             btdConfig.operatingMode = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var nfdDistance = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var nfdDirection = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var warningState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var alertState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             i++;
             sysStatus.bsStatus = int.Parse(splitStrings[i++], NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             i++;
             sysStatus.bcbStatus = int.Parse(splitStrings[i++], NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             sysStatus.dfStatus = int.Parse(splitStrings[i++], NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             sysStatus.wasStatus = int.Parse(splitStrings[i++], NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            // The 200 near-flash message has no time field, so 0 is passed.
-            var nfdTime = 0;
-            return _messageActions.ActionNFDATA(timestamp, nfdTime, nfdDistance, nfdDirection);
+            // The 200 near-flash message has no caution field, so 0 is passed.
+            var cautionState = 0;
+            return _messageActions.ActionNFDATA(timestamp, cautionState, warningState, alertState);
         }
 
         private bool CmdFDATA(string[] splitStrings)
@@ -676,7 +676,7 @@ namespace BRATEVEL.BTD.AnyClient
             btdConfig.operatingMode = 1;
             var strokes = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             i++;
-            var cRIntensity = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var warningFlags = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             i++;
             sysStatus.bsStatus = int.Parse(splitStrings[i++], NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             i++;
@@ -695,7 +695,7 @@ namespace BRATEVEL.BTD.AnyClient
 
             // All 4 slots are always stepped over, 5 fields each, so the trailing fields stay at
             // fixed positions whatever the stroke count. Here the slots occupy fields 14 to 33,
-            // and droneStatus and lastDirection are fields 35 and 36.
+            // and warningState and alertState are fields 35 and 36.
             for (var j = 0; j < 4; j++)
             {
                 if (j < strokes)
@@ -717,13 +717,13 @@ namespace BRATEVEL.BTD.AnyClient
             }
 
             i++;
-            var droneStatus = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var lastDirection = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            // The 200 flash message has no warning field, so 0 is passed.
-            var warningAlert = 0;
+            var warningState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var alertState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            // The 200 flash message has no caution field, so 0 is passed.
+            var cautionState = 0;
 
-            return _messageActions.ActionFDATA(timestamp, cRIntensity, flashInfos, warningAlert, droneStatus,
-                lastDirection);
+            return _messageActions.ActionFDATA(timestamp, warningFlags, flashInfos, cautionState, warningState,
+                alertState);
         }
 
         private bool CmdWARNING(string[] splitStrings)
@@ -731,36 +731,36 @@ namespace BRATEVEL.BTD.AnyClient
             int i = 1;
             // The first parameter is skipped. Only fields 2 and 3 of the 5 are read.
             i++;
-            var invert = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var cautionZone = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            // The 200 warning message has no such field, so 0 is passed.
-            var alertMajor = 0;
-            return _messageActions.ActionWARNING(alertMajor, cautionZone, invert);
+            var alertState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var warningState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            // The 200 warning message has no caution field, so 0 is passed.
+            var cautionState = 0;
+            return _messageActions.ActionWARNING(cautionState, warningState, alertState);
         }
 
         private bool CmdSITE(string[] splitStrings)
         {
             int i = 1;
-            var siteCorrection = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var gpsStreaming = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            // The 200 site message has no lamp field, so 0 is passed.
-            var lampIntensity = 0;
-            return _messageActions.ActionSite(siteCorrection, gpsStreaming, lampIntensity);
+            var sitePrimaryOffset = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var siteSecondaryOffset = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            // The 200 site message has no tertiary offset field, so 0 is passed.
+            var siteTertiaryOffset = 0;
+            return _messageActions.ActionSite(sitePrimaryOffset, siteSecondaryOffset, siteTertiaryOffset);
         }
 
         private bool CmdTERMINALLOG(string[] splitStrings)
         {
-            var sequenceNo = int.Parse(splitStrings[1], CultureInfo.InvariantCulture);
+            var command = int.Parse(splitStrings[1], CultureInfo.InvariantCulture);
             // Convert.FromBase64String throws FormatException on malformed input, which
-            // MessageHandler logs. The bytes are passed on raw, while the format field is decoded
-            // as UTF-8.
-            var saveData = Convert.FromBase64String(splitStrings[2]);
-            var formatData = Convert.FromBase64String(splitStrings[3]);
-            var formatDataStr = System.Text.Encoding.UTF8.GetString(formatData);
+            // MessageHandler logs. The parameter bytes are passed on raw, while the extra information
+            // is decoded as UTF-8.
+            var paramBytes = Convert.FromBase64String(splitStrings[2]);
+            var extraInfoBytes = Convert.FromBase64String(splitStrings[3]);
+            var extraInfo = System.Text.Encoding.UTF8.GetString(extraInfoBytes);
             // The cast accepts any integer, including values that are not named members of
             // LogCategories.
             var logCategory = (TerminalLog.LogCategories)int.Parse(splitStrings[4], CultureInfo.InvariantCulture);
-            return _messageActions.ActionTerminal200(sequenceNo, saveData, formatDataStr, logCategory);
+            return _messageActions.ActionTerminal200(command, paramBytes, extraInfo, logCategory);
         }
 
         /// <summary>
@@ -1051,13 +1051,13 @@ namespace BRATEVEL.BTD.AnyClient
                  CultureInfo.InvariantCulture);
             btdConfig.configFlags = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             btdConfig.operatingMode = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var nfdTime = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var nfdDistance = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var nfdDirection = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var cautionState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var warningState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var alertState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             i++;
             sysStatus.bsStatus = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             sysStatus.dfStatus = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            return _messageActions.ActionNFDATA(timestamp, nfdTime, nfdDistance, nfdDirection);
+            return _messageActions.ActionNFDATA(timestamp, cautionState, warningState, alertState);
         }
 
         private bool CmdFDATA300(string[] splitStrings)
@@ -1073,7 +1073,7 @@ namespace BRATEVEL.BTD.AnyClient
             btdConfig.operatingMode = 1;
             var strokes = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             i++;
-            var cRIntensity = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var warningFlags = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             i++;
             sysStatus.bsStatus = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
             sysStatus.dfStatus = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
@@ -1085,8 +1085,8 @@ namespace BRATEVEL.BTD.AnyClient
             var flashInfos = new FlashInfoStruct[strokes];
 
             // All 4 slots are always stepped over, 5 fields each, so the trailing fields stay at
-            // fixed positions. Here the slots occupy fields 11 to 30, followed by warningAlert,
-            // droneStatus and lastDirection in fields 32 to 34.
+            // fixed positions. Here the slots occupy fields 11 to 30, followed by cautionState,
+            // warningState and alertState in fields 32 to 34.
             for (var j = 0; j < 4; j++)
             {
                 if (j < strokes)
@@ -1108,12 +1108,12 @@ namespace BRATEVEL.BTD.AnyClient
             }
 
             i++;
-            var warningAlert = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var droneStatus = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var lastDirection = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var cautionState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var warningState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var alertState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
 
-            return _messageActions.ActionFDATA(timestamp, cRIntensity, flashInfos, warningAlert, droneStatus,
-                lastDirection);
+            return _messageActions.ActionFDATA(timestamp, warningFlags, flashInfos, cautionState, warningState,
+                alertState);
         }
 
         private bool CmdWARNING300(string[] splitStrings)
@@ -1122,30 +1122,30 @@ namespace BRATEVEL.BTD.AnyClient
             i++;
             var timestamp = DateTime.ParseExact(splitStrings[i++] + " " + splitStrings[i++], "yyyy-MM-dd HH:mm:ss",
                 CultureInfo.InvariantCulture);
-            var alertMajor = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var cautionZone = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var invert = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            return _messageActions.ActionWARNING(alertMajor, cautionZone, invert);
+            var cautionState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var warningState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var alertState = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            return _messageActions.ActionWARNING(cautionState, warningState, alertState);
         }
         private bool CmdSITE300(string[] splitStrings)
         {
             int i = 1;
             // The first two parameters are skipped. Only fields 3 to 5 of the 20 are read.
             i += 2;
-            var siteCorrection = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var gpsStreaming = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            var lampIntensity = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
-            return _messageActions.ActionSite(siteCorrection, gpsStreaming, lampIntensity);
+            var sitePrimaryOffset = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var siteSecondaryOffset = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            var siteTertiaryOffset = int.Parse(splitStrings[i++], CultureInfo.InvariantCulture);
+            return _messageActions.ActionSite(sitePrimaryOffset, siteSecondaryOffset, siteTertiaryOffset);
         }
 
         private bool CmdTERMINALLOG300(string[] splitStrings)
         {
             // The payload is Base64-encoded UTF-8 text. Malformed Base64 throws FormatException,
             // which MessageHandler logs.
-            var saveData = Convert.FromBase64String(splitStrings[1]);
-            var saveDataStr = System.Text.Encoding.UTF8.GetString(saveData);
+            var terminalMessageBytes = Convert.FromBase64String(splitStrings[1]);
+            var terminalMessage = System.Text.Encoding.UTF8.GetString(terminalMessageBytes);
             var logCategory = (TerminalLog.LogCategories)int.Parse(splitStrings[2], CultureInfo.InvariantCulture);
-            return _messageActions.ActionTerminal300(saveDataStr, logCategory);
+            return _messageActions.ActionTerminal300(terminalMessage, logCategory);
         }
     }
 }
