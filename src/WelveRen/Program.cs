@@ -84,13 +84,13 @@ namespace WelveRen
 								GetWindowThreadProcessId(hWnd, (uint*)pdwPId);
 							}
 						}
-						foreach (Process myProp in Process.GetProcesses())
+						foreach (Process process in Process.GetProcesses())
 						{
-							if (myProp.ProcessName == myProcessName)
+							if (process.ProcessName == myProcessName)
 							{
-								if (myProp.Id != Process.GetCurrentProcess().Id)
+								if (process.Id != Process.GetCurrentProcess().Id)
 								{
-									if (dwPId[0] == myProp.Id)
+									if (dwPId[0] == process.Id)
 									{
 										firstWindowFound = true;
 										break;

@@ -77,7 +77,7 @@ namespace WelveRen
 		/// </summary>
 		public void NotificationCheck(bool SendDisabled, bool TimeControlPeriodActive, bool CurrentStateOn, ListView RecipientsList)
 		{
-			int itemCount;
+			int itemIndex;
 			int onCleared = 0;
 			int offCleared;
 			int onQueued = 0;
@@ -108,9 +108,9 @@ namespace WelveRen
 				if (!SendDisabled)
 				{
 					// Every item's Tag must hold a Recipient, or the cast throws.
-					for (itemCount = 0; itemCount < RecipientsList.Items.Count; itemCount++)
+					for (itemIndex = 0; itemIndex < RecipientsList.Items.Count; itemIndex++)
 					{
-						Recipient recipient = ((Recipient)RecipientsList.Items[itemCount].Tag);
+						Recipient recipient = ((Recipient)RecipientsList.Items[itemIndex].Tag);
 
 						// Recipients under time control are skipped while a restricted period is
 						// active.

@@ -237,7 +237,7 @@ namespace WelveRen
       this.HelpAboutToolStripMenuItem.Name = "HelpAboutToolStripMenuItem";
       this.HelpAboutToolStripMenuItem.Size = new System.Drawing.Size(229, 22);
       this.HelpAboutToolStripMenuItem.Text = "About";
-      this.HelpAboutToolStripMenuItem.Click += new System.EventHandler(this.FileAboutToolStripMenuItem_Click);
+      this.HelpAboutToolStripMenuItem.Click += new System.EventHandler(this.HelpAboutToolStripMenuItem_Click);
       // 
       // HelpInstallUpdatedLanguageFileToolStripMenuItem
       // 
@@ -581,8 +581,8 @@ namespace WelveRen
       this.MainTabControl.SelectedIndex = 0;
       this.MainTabControl.Size = new System.Drawing.Size(840, 304);
       this.MainTabControl.TabIndex = 6;
-      this.MainTabControl.SelectedIndexChanged += new System.EventHandler(this.SettingsTabControl_SelectedIndexChanged);
-      this.MainTabControl.Leave += new System.EventHandler(this.SettingsTabControl_Leave);
+      this.MainTabControl.SelectedIndexChanged += new System.EventHandler(this.MainTabControl_SelectedIndexChanged);
+      this.MainTabControl.Leave += new System.EventHandler(this.MainTabControl_Leave);
       // 
       // ActivityLogTabPage
       // 

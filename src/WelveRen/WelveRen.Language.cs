@@ -31,7 +31,7 @@ namespace WelveRen
             SettingsDBAddDefaultTranslations();
             WindowAddDefaultTranslations();
             ServerAddDefaultTranslations();
-            SettingsAddDefaultTranslations();
+            DetailsDialogAddDefaultTranslations();
             DetailsDialog.AddDefaultTranslations(_languageStrings);
             new EMailSender(_languageStrings).AddDefaultTranslations();
             new SMSSender(_languageStrings).AddDefaultTranslations();

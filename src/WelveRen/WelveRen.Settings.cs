@@ -333,7 +333,7 @@ namespace WelveRen
         /// <summary>
         /// The texts of the recipient and user dialogs, under the DetailsDialog prefix they share.
         /// </summary>
-        private void SettingsAddDefaultTranslations()
+        private void DetailsDialogAddDefaultTranslations()
         {
             languageTagPrefix = "LWM_DetailsDialog_";
             AddDefaultTranslation("RecipientDetails", "Dialog caption", "Recipient Details");

@@ -207,14 +207,14 @@ namespace WelveRen
         bool VerifyPassword(string Password, byte[] PasswordSaltHash)
         {
             var OriginalHash = new byte[PWHashLen];
-            var salt = new byte[16];
-            System.Array.Copy(PasswordSaltHash, 0, salt, 0, 16);
+            var salt = new byte[PWSaltLen];
+            System.Array.Copy(PasswordSaltHash, 0, salt, 0, PWSaltLen);
             // The salt length and the 10000 PBKDF2 iterations must match the values used when the
             // hash was stored. If they differ, no password ever verifies.
-            var pwd = new Rfc2898DeriveBytes(Password, salt, 10000);
+            var pbkdf2 = new Rfc2898DeriveBytes(Password, salt, 10000);
             Password = "";
-            System.Array.Copy(PasswordSaltHash, 16, OriginalHash, 0, PWHashLen);
-            byte[] NewHash = pwd.GetBytes(PWHashLen);
+            System.Array.Copy(PasswordSaltHash, PWSaltLen, OriginalHash, 0, PWHashLen);
+            byte[] NewHash = pbkdf2.GetBytes(PWHashLen);
             return OriginalHash.SequenceEqual(NewHash);
         }
 
@@ -439,14 +439,14 @@ namespace WelveRen
         {
             if (UsersListView.SelectedIndices.Count != 1)
                 return;
-            int DeleteUser = UsersListView.SelectedIndices[0];
-            if (MessageBox.Show(UsersListView.Items[DeleteUser].Text + Environment.NewLine + GeneralTranslate("AreYouSure"),
+            int userIndex = UsersListView.SelectedIndices[0];
+            if (MessageBox.Show(UsersListView.Items[userIndex].Text + Environment.NewLine + GeneralTranslate("AreYouSure"),
                                 TranslateUsersTab("DeleteUser"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.No)
             {
                 return;
             }
             // The users file is written from the list, so the row goes first.
-            UsersListView.Items.RemoveAt(DeleteUser);
+            UsersListView.Items.RemoveAt(userIndex);
             if (!WriteUsersDetailsXML())
             {
                 MessageBoxDBDeleteError();
@@ -460,7 +460,7 @@ namespace WelveRen
         {
             // At most five users. Delete needs more than one user, so at least one login always
             // remains.
-            AddUserButton.Enabled = UsersListView.Items.Count < 5;
+            AddUserButton.Enabled = UsersListView.Items.Count < maxUsers;
             EditUserButton.Enabled = UsersListView.SelectedIndices.Count == 1;
             DeleteUserButton.Enabled = UsersListView.SelectedIndices.Count == 1 && UsersListView.Items.Count > 1;
         }
@@ -711,8 +711,8 @@ namespace WelveRen
         {
             if (RecipientsListView.SelectedIndices.Count != 1)
                 return;
-            int DeleteRecipient = RecipientsListView.SelectedIndices[0];
-            Recipient recipient = (Recipient)RecipientsListView.Items[DeleteRecipient].Tag;
+            int recipientIndex = RecipientsListView.SelectedIndices[0];
+            Recipient recipient = (Recipient)RecipientsListView.Items[recipientIndex].Tag;
             if (MessageBox.Show(recipient.RecipientName + Environment.NewLine + GeneralTranslate("AreYouSure"), TranslateRecipientsTab("DeleteRecipient"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == System.Windows.Forms.DialogResult.No)
             {
                 return;
@@ -724,7 +724,7 @@ namespace WelveRen
                 return;
             }
 
-            RecipientsListView.Items.RemoveAt(DeleteRecipient);
+            RecipientsListView.Items.RemoveAt(recipientIndex);
             UpdateRecipientControlsStatus();
         }
 
@@ -822,20 +822,20 @@ namespace WelveRen
             }
 
             // The registry Run entry is updated even when the XML write above failed.
-            object test;
+            object runValue;
             using RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-            test = rk.GetValue(EnglishWelveRen);
+            runValue = rk.GetValue(EnglishWelveRen);
             if (miscSettings.AutoStartProgram)
             {
                 string name = Application.ExecutablePath;
                 // The value is written only when it is missing or points to another executable, so
                 // an unchanged setting causes no registry write.
-                if ((test == null) || (test.ToString() != name))
+                if ((runValue == null) || (runValue.ToString() != name))
                     rk.SetValue(EnglishWelveRen, name);
             }
             else
             {
-                if (test != null)
+                if (runValue != null)
                     rk.DeleteValue(EnglishWelveRen, false);
             }
 
@@ -850,17 +850,17 @@ namespace WelveRen
         private void CheckAutoStart()
         {
             using RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-            object test = rk.GetValue(EnglishWelveRen);
+            object runValue = rk.GetValue(EnglishWelveRen);
             if (miscSettings.AutoStartProgram)
             {
-                if (test == null)
+                if (runValue == null)
                 {
                     miscSettings.AutoStartProgram = false;
                 }
             }
             else
             {
-                if (test != null)
+                if (runValue != null)
                 {
                     miscSettings.AutoStartProgram = true;
                 }
@@ -881,7 +881,7 @@ namespace WelveRen
             SaveSettingsButton.Enabled = MiscSettingsChanged();
         }
 
-        private void SettingsTabControl_Leave(object sender, EventArgs e)
+        private void MainTabControl_Leave(object sender, EventArgs e)
         {
         }
 
@@ -901,7 +901,7 @@ namespace WelveRen
             }
         }
 
-        private void SettingsTabControl_SelectedIndexChanged(object sender, EventArgs e)
+        private void MainTabControl_SelectedIndexChanged(object sender, EventArgs e)
         {
             MainTabControl.SelectedTab.Focus();
             // Makes sure leaving this tab raises Validating, which checks for unsaved settings.

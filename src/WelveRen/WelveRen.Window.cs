@@ -270,7 +270,7 @@ namespace WelveRen
         {
             if (e.KeyCode == Keys.F1)
             {
-                FileAboutToolStripMenuItem_Click(sender, e);
+                HelpAboutToolStripMenuItem_Click(sender, e);
                 e.Handled = true;
             }
         }
@@ -301,7 +301,7 @@ namespace WelveRen
         /// <summary>
         /// This program's version, then its module entry as the server reports it.
         /// </summary>
-        private void FileAboutToolStripMenuItem_Click(object sender, EventArgs e)
+        private void HelpAboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
             ModuleInfo.ModuleDetails moduleDetails = ModuleInfo.ModuleInfos[(int)ModuleInfo.Modules.WelveRen];
             MessageBox.Show(TranslatedWelveRen + Environment.NewLine
