@@ -161,11 +161,11 @@ namespace WelveRen
 						}
 					}
 					serverConnectionState = EMailSenderState.Initialisation;
-					swDebugLogFile.Write("EMail Sender exited", 512);
+					swDebugLogFile.Write("EMail Sender exited", LoggingRichTextBox.FatalError);
 				}
 				catch (Exception e)
 				{
-					swDebugLogFile.Write("Unhandled Exception in EMail Sender Handler", e, 8192);
+					swDebugLogFile.Write("Unhandled Exception in EMail Sender Handler", e, LoggingRichTextBox.Exception);
 				}
 			});
 		}

@@ -44,7 +44,7 @@ namespace WelveRen
 
             if (!IsSetup())
             {
-                swDebugLogFile.Write("IntelliSMS details have not been fully setup", 256);
+                swDebugLogFile.Write("IntelliSMS details have not been fully setup", GenericLogFile.Warning);
                 throw new ArgumentException("SMS Provider details have not been fully setup");
             }
 
@@ -78,7 +78,7 @@ namespace WelveRen
             }
             catch (Exception ex)
             {
-                swDebugLogFile.Write("IntelliSMS Generic Exception: ", ex, 256);
+                swDebugLogFile.Write("IntelliSMS Generic Exception: ", ex, GenericLogFile.Warning);
                 throw;
             }
 
@@ -86,17 +86,17 @@ namespace WelveRen
             // throws instead of returning false.
             if (sendStatusList == null)
             {
-                swDebugLogFile.Write("IntelliSMS status list is null", 256);
+                swDebugLogFile.Write("IntelliSMS status list is null", GenericLogFile.Warning);
                 throw new ArgumentException("IntelliSMS status list is null");
             }
 
             if (sendStatusList.Count <= 0)
             {
-                swDebugLogFile.Write("IntelliSMS status list is empty", 256);
+                swDebugLogFile.Write("IntelliSMS status list is empty", GenericLogFile.Warning);
                 throw new ArgumentException("IntelliSMS status list is empty");
             }
 
-            swDebugLogFile.Write("IntelliSMS sent " + sendStatusList[0].MessageId + ", " + sendStatusList[0].ResultCode + ", " + sendStatusList[0].To + ", " + sendStatusList[0], 512);
+            swDebugLogFile.Write("IntelliSMS sent " + sendStatusList[0].MessageId + ", " + sendStatusList[0].ResultCode + ", " + sendStatusList[0].To + ", " + sendStatusList[0], GenericLogFile.Detailed);
             return true;
         }
 
@@ -107,7 +107,7 @@ namespace WelveRen
         /// </summary>
         bool HandleIntelliSMSException(IntelliSMSException Ex)
         {
-            swDebugLogFile.Write("IntelliSMS Exception:" + Ex.ResultCode, Ex, 256);
+            swDebugLogFile.Write("IntelliSMS Exception:" + Ex.ResultCode, Ex, GenericLogFile.Warning);
             WebException webException = Ex.InnerException as WebException;
             if (webException != null)
             {
@@ -119,19 +119,19 @@ namespace WelveRen
                         // Only accept an error for inability to connect to the host for sure a network problem.
                         if (socketException.ErrorCode == 11001)
                         {
-                            swDebugLogFile.Write("IntelliSMS SocketException host not found - assuming network break", 256);
+                            swDebugLogFile.Write("IntelliSMS SocketException host not found - assuming network break", GenericLogFile.Warning);
                             return false;
                         }
                         // ErrorCode 10065 - host is unreachable
                         if (socketException.ErrorCode == 10065)
                         {
-                            swDebugLogFile.Write("IntelliSMS SocketException host unreachable - assuming network break", 256);
+                            swDebugLogFile.Write("IntelliSMS SocketException host unreachable - assuming network break", GenericLogFile.Warning);
                             return false;
                         }
                         // ErrorCode 10053 - connection aborted
                         if (socketException.ErrorCode == 10053)
                         {
-                            swDebugLogFile.Write("IntelliSMS SocketException Connection Aborted - assuming network break", 256);
+                            swDebugLogFile.Write("IntelliSMS SocketException Connection Aborted - assuming network break", GenericLogFile.Warning);
                             return false;
                         }
                     }
@@ -140,12 +140,12 @@ namespace WelveRen
                 {
                     if (webException.Status == WebExceptionStatus.NameResolutionFailure)
                     {
-                        swDebugLogFile.Write("IntelliSMS WebException host not found - assuming network break", 256);
+                        swDebugLogFile.Write("IntelliSMS WebException host not found - assuming network break", GenericLogFile.Warning);
                         return false;
                     }
                     if (webException.Status == WebExceptionStatus.ConnectFailure)
                     {
-                        swDebugLogFile.Write("IntelliSMS WebException connection failure - assuming network break", 256);
+                        swDebugLogFile.Write("IntelliSMS WebException connection failure - assuming network break", GenericLogFile.Warning);
                         return false;
                     }
                 }
@@ -174,7 +174,7 @@ namespace WelveRen
 
             if (!IsSetup())
             {
-                swDebugLogFile.Write("IntelliSMS details have not been fully setup", 256);
+                swDebugLogFile.Write("IntelliSMS details have not been fully setup", GenericLogFile.Warning);
                 throw new ArgumentException("SMS Provider details have not been fully setup");
             }
 
@@ -194,7 +194,7 @@ namespace WelveRen
             }
             catch (Exception ex)
             {
-                swDebugLogFile.Write("IntelliSMS Generic Exception: ", ex, 256);
+                swDebugLogFile.Write("IntelliSMS Generic Exception: ", ex, GenericLogFile.Warning);
                 throw;
             }
         }
@@ -295,12 +295,12 @@ namespace WelveRen
             }
             catch (SQLiteException ex)
             {
-                swDebugLogFile.Write("IntelliSMS SQlite Exception " + ex.ErrorCode, ex, 4096);
+                swDebugLogFile.Write("IntelliSMS SQlite Exception " + ex.ErrorCode, ex, GenericLogFile.Severe);
                 return false;
             }
             catch (Exception ex)
             {
-                swDebugLogFile.Write("IntelliSMS Generic Exception", ex, 4096);
+                swDebugLogFile.Write("IntelliSMS Generic Exception", ex, GenericLogFile.Severe);
                 return false;
             }
             finally
@@ -338,19 +338,19 @@ namespace WelveRen
                         // row or an empty key makes this return false.
                         if (oSQLiteDataReader.Read())
                         {
-                            swDebugLogFile.Write("Settings Encrypted Database has extra SMSIntelliSMS rows during Read encrypted settings file", 4096);
+                            swDebugLogFile.Write("Settings Encrypted Database has extra SMSIntelliSMS rows during Read encrypted settings file", GenericLogFile.Severe);
                             return false;
                         }
 
                         if (AccessKey == "")
                         {
-                            swDebugLogFile.Write("SMSIntelliSMS Access Key not set during Read encrypted settings file", 4096);
+                            swDebugLogFile.Write("SMSIntelliSMS Access Key not set during Read encrypted settings file", GenericLogFile.Severe);
                             return false;
                         }
 
                         if (SecretKey == "")
                         {
-                            swDebugLogFile.Write("SMSIntelliSMS Secret Key not set during Read encrypted settings file", 4096);
+                            swDebugLogFile.Write("SMSIntelliSMS Secret Key not set during Read encrypted settings file", GenericLogFile.Severe);
                             return false;
                         }
                     }

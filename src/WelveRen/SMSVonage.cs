@@ -336,12 +336,12 @@ namespace WelveRen
             }
             catch (SQLiteException e)
             {
-                swDebugLogFile.Write("Vonage SQlite Exception " + e.ErrorCode.ToString(), e, 4096);
+                swDebugLogFile.Write("Vonage SQlite Exception " + e.ErrorCode.ToString(), e, GenericLogFile.Severe);
                 return false;
             }
             catch (Exception e)
             {
-                swDebugLogFile.Write("Vonage Generic Exception", e, 4096);
+                swDebugLogFile.Write("Vonage Generic Exception", e, GenericLogFile.Severe);
                 return false;
             }
             finally
@@ -379,25 +379,25 @@ namespace WelveRen
                         // A second row is an error because writes assume exactly one row.
                         if (r.Read())
                         {
-                            swDebugLogFile.Write("Settings Encrypted Database has extra SMSVonage rows during Read encrypted settings file", 4096);
+                            swDebugLogFile.Write("Settings Encrypted Database has extra SMSVonage rows during Read encrypted settings file", GenericLogFile.Severe);
                             return false;
                         }
 
                         if (ApiKey == "")
                         {
-                            swDebugLogFile.Write("SMSVonage API key not set during Read encrypted settings file", 4096);
+                            swDebugLogFile.Write("SMSVonage API key not set during Read encrypted settings file", GenericLogFile.Severe);
                             return false;
                         }
 
                         if (ApiSecret == "")
                         {
-                            swDebugLogFile.Write("SMSVonage API secret not set during Read encrypted settings file", 4096);
+                            swDebugLogFile.Write("SMSVonage API secret not set during Read encrypted settings file", GenericLogFile.Severe);
                             return false;
                         }
 
                         if (SenderID == "")
                         {
-                            swDebugLogFile.Write("SMSVonage Sender ID not set during Read encrypted settings file", 4096);
+                            swDebugLogFile.Write("SMSVonage Sender ID not set during Read encrypted settings file", GenericLogFile.Severe);
                             return false;
                         }
                     }

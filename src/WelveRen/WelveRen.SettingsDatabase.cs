@@ -108,7 +108,7 @@ namespace WelveRen
             sQCmd.CommandText = "INSERT INTO [Header] ([FileMagic], [FileType], [FileVersion]) " +
                                                     "VALUES (" + dBBratevelFileMagicNumber.ToString(CultureInfo.InvariantCulture) + ", " +
                                                     ((int)ModuleInfo.SettingsModules.WelveRen).ToString(CultureInfo.InvariantCulture) + ", " +
-                                                    1.ToString(CultureInfo.InvariantCulture) + ");";
+                                                    dBFileVersionEncrypted.ToString(CultureInfo.InvariantCulture) + ");";
             sQCmd.ExecuteNonQuery();
         }
 
@@ -273,7 +273,7 @@ namespace WelveRen
             }
             // This must match the version written in DBCreateEncryptedHeader. Raising one without
             // the other makes new files unreadable.
-            if (fileVersion != 1)
+            if (fileVersion != dBFileVersionEncrypted)
             {
                 _swDebugLogFile.Write("Settings Encrypted Database unsupported file version during Read encrypted settings file", GenericLogFile._ERROR_LOGGING);
                 return false;
@@ -609,7 +609,7 @@ namespace WelveRen
                 _swDebugLogFile.Write("Settings plain text database wrong file type during Read plain text settings file", GenericLogFile._ERROR_LOGGING);
                 return false;
             }
-            if (fileVersion != 1)
+            if (fileVersion != dBFileVersionPlainText)
             {
                 _swDebugLogFile.Write("Settings plain text database unsupported file version during Read plain text settings file", GenericLogFile._ERROR_LOGGING);
                 return false;

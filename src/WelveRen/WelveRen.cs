@@ -351,13 +351,13 @@ namespace WelveRen
 				// The activity log is set up after the language tables so its first entry can be
 				// translated.
 				SetupActivityLogging();
-				activityLogFile.Write(TranslateMainForm("ApplicationStarted"), 1);
+				activityLogFile.Write(TranslateMainForm("ApplicationStarted"), (ushort)ActivityLoggingCategories.General);
 				// Error and ErrorLangMissng are reported only after activity logging exists. A
 				// missing language goes only to the debug log here.
 				if (Error)
 				{
 					new LanguageUtils().ShowLanguageLoadErrorMessages(true, false, miscSettings.LanguageName);
-					activityLogFile.Write("Language Database Error.Default language strings will be used", 64);
+					activityLogFile.Write("Language Database Error.Default language strings will be used", (ushort)ActivityLoggingCategories.SeriousError);
 				}
 				else if (ErrorLangMissng)
 				{
@@ -472,7 +472,7 @@ namespace WelveRen
 			{
 				// Any failure during load shows the exception and exits the application instead of
 				// leaving a part-built form.
-				_swDebugLogFile?.Write("Unhandled Exception - Program Aborting", ex, 8192);
+				_swDebugLogFile?.Write("Unhandled Exception - Program Aborting", ex, LoggingRichTextBox.Exception);
 				MessageBox.Show("Unhandled Exception during form load:" + Environment.NewLine + ex.ToString(), "Program Aborting", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				Application.Exit();
 			}
@@ -510,7 +510,7 @@ namespace WelveRen
 					new LanguageUtils().ShowLanguageLoadErrorMessages(false, true, miscSettings.LanguageName);
 					miscSettings.LanguageName = _languageStrings._languageNames[0];
 					_languageStrings.SetCurrentToFallback();
-					activityLogFile.Write("Language Missing from database Error.Language changed to " + miscSettings.LanguageName, 64);
+					activityLogFile.Write("Language Missing from database Error.Language changed to " + miscSettings.LanguageName, (ushort)ActivityLoggingCategories.SeriousError);
 				}
 				else
 				{
@@ -519,7 +519,7 @@ namespace WelveRen
 					if (!_languageStrings.SetLanguage(miscSettings.LanguageName))
 					{
 						new LanguageUtils().ShowLanguageLoadErrorMessages(true, false, miscSettings.LanguageName);
-						activityLogFile.Write("Language Database Error.Default language strings will be used", 64);
+						activityLogFile.Write("Language Database Error.Default language strings will be used", (ushort)ActivityLoggingCategories.SeriousError);
 					}
 				}
 				// The combo box index follows whatever name was settled on above, including after

@@ -92,7 +92,7 @@ namespace WelveRen
                 }
                 catch (ArgumentException ae)
                 {
-                    _swDebugLogFile.Write("SMS Send Exception", ae, 256);
+                    _swDebugLogFile.Write("SMS Send Exception", ae, GenericLogFile.Warning);
                     MessageBox.Show(TranslateRecipientsTab("SMSSendErrorFailedToSendMessage") + Environment.NewLine + TranslateRecipientsTab("CheckAllConfigurationParameters"), TranslateRecipientsTab("SendTestMessageToRecipient"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
                 catch (Exception)
@@ -266,7 +266,7 @@ namespace WelveRen
             }
             catch(ArgumentException ae)
             {
-                _swDebugLogFile.Write("SMS get balance Exception", ae, 256);
+                _swDebugLogFile.Write("SMS get balance Exception", ae, GenericLogFile.Warning);
                 MessageBox.Show(TranslateSettingsTab("SMSGetBalanceError") + Environment.NewLine + TranslateSettingsTab("CheckAllConfigurationParameters"), TranslateSettingsTab("GetAccountBalance"), MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception)
@@ -660,13 +660,13 @@ namespace WelveRen
                 {
                     if (CurrentStateOn == true)
                     {
-                        activityLogFile.Write(onText + GeneralTranslate("ActivityLineContinuation"), 128);
-                        activityLogFile.Write(TranslateSentMessages("MessagesNotQueuedDueToAGlobalDisable"), 128);
+                        activityLogFile.Write(onText + GeneralTranslate("ActivityLineContinuation"), (ushort)ActivityLoggingCategories.NotQueued);
+                        activityLogFile.Write(TranslateSentMessages("MessagesNotQueuedDueToAGlobalDisable"), (ushort)ActivityLoggingCategories.NotQueued);
                     }
                     else
                     {
-                        activityLogFile.Write(offText + GeneralTranslate("ActivityLineContinuation"), 128);
-                        activityLogFile.Write(TranslateSentMessages("MessagesNotQueuedDueToAGlobalDisable"), 128);
+                        activityLogFile.Write(offText + GeneralTranslate("ActivityLineContinuation"), (ushort)ActivityLoggingCategories.NotQueued);
+                        activityLogFile.Write(TranslateSentMessages("MessagesNotQueuedDueToAGlobalDisable"), (ushort)ActivityLoggingCategories.NotQueued);
                     }
                 }
             }
