@@ -65,7 +65,7 @@ namespace WelveRen
             {
                 sQConn.Open();
                 // All create steps share one command with no transaction. Tables written before an
-                // exception stay in the file, and the existence check at 57 then refuses a second
+                // exception stay in the file, and the existence check above then refuses a second
                 // create.
                 DBCreateEncryptedHeader(sQCmd);
                 DBCreateEncryptedLicenceInfo(sQCmd);
@@ -114,7 +114,7 @@ namespace WelveRen
 
         private bool DBCreateEncryptedLicenceInfo(SQLiteCommand sQCmd)
         {
-            // The flag is true where this code encrypts and false where it decrypts (262).
+            // The flag is true where this code encrypts and false where it decrypts.
             Encryption encryption = new Encryption(encryptionKey, true);
             sQCmd.CommandText = @"CREATE TABLE IF NOT EXISTS 
                                             [LicenceInfo] (
@@ -897,7 +897,7 @@ namespace WelveRen
                     return true;
                 }
                 // int.Parse throws FormatException if the combo text is empty or not a number. The
-                // rebuilt span always has zero seconds, while the value read at 632 keeps its
+                // rebuilt span always has zero seconds, while the stored value keeps its
                 // seconds. A stored 07:30:15 therefore always counts as changed.
                 if (new TimeSpan(int.Parse(TimeControlFromHoursComboBox.Text), int.Parse(TimeControlFromMinutesComboBox.Text), 0) != miscSettings.TimeControlFrom)
                 {
