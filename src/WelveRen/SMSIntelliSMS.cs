@@ -161,8 +161,7 @@ namespace WelveRen
         /// </summary>
         public override bool NetworkCheck()
         {
-            string BalanceString;
-            return GetBalanceString(out BalanceString);
+            return GetBalanceString(out _);
         }
 
         public override bool GetBalanceString(out string BalanceString)

@@ -171,9 +171,7 @@ namespace WelveRen
 
                 SQCmd.CommandText = "SELECT COUNT(*) FROM [SMSTextMagicEMail];";
 
-                long Count = (long)SQCmd.ExecuteScalar();
-
-                if (Count != 0)
+                if ((long)SQCmd.ExecuteScalar() != 0)
                 {
                     SQCmd.CommandText = @"UPDATE [SMSTextMagicEMail] SET [AllowedEMailAddress] = @AllowedEMailAddress;";
                 }

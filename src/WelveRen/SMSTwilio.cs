@@ -411,11 +411,9 @@ namespace WelveRen
 
                 SQCmd.CommandText = "SELECT COUNT(*) FROM [SMSTwilio];";
 
-                long Count = (long)SQCmd.ExecuteScalar();
-
                 // The UPDATE has no WHERE, so it rewrites every row. The INSERT runs only on an
                 // empty table.
-                if (Count != 0)
+                if ((long)SQCmd.ExecuteScalar() != 0)
                 {
                     SQCmd.CommandText = "UPDATE [SMSTwilio] SET " +
                                         "[AccountSID]  = @AccountSID, " +

@@ -62,9 +62,7 @@ namespace WelveRen
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             try
             {
-                // The assignments inside the argument list leave ApiKey and ApiSecret unchanged;
-                // the client gets the current values.
-                Task<SendSmsResponse> task = new VonageClient(Credentials.FromApiKeyAndSecret(ApiKey = ApiKey, ApiSecret = ApiSecret)).SmsClient.SendAnSmsAsync(new SendSmsRequest()
+                Task<SendSmsResponse> task = new VonageClient(Credentials.FromApiKeyAndSecret(ApiKey, ApiSecret)).SmsClient.SendAnSmsAsync(new SendSmsRequest()
                 {
                     From = SenderID,
                     To = recipient.MobilePhoneNumberStripped,
@@ -211,7 +209,7 @@ namespace WelveRen
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             try
             {
-                var client = new VonageClient(Credentials.FromApiKeyAndSecret(ApiKey = ApiKey, ApiSecret = ApiSecret));
+                var client = new VonageClient(Credentials.FromApiKeyAndSecret(ApiKey, ApiSecret));
                 Task<Vonage.Accounts.Balance> task = client.AccountClient.GetAccountBalanceAsync();
 
                 var success = task.Wait(TimeSpan.FromMilliseconds(50000));
@@ -311,12 +309,9 @@ namespace WelveRen
 
                 // Check if data rows exist
                 sql_cmd.CommandText = "SELECT COUNT(*) FROM [SMSNexmo];";
-                // ExecuteScalar returns COUNT(*) boxed as a long, so it must be unboxed as long
-                // before narrowing to int.
-                int rows = (int)((long)sql_cmd.ExecuteScalar());
                 // The table is meant to hold a single row; the UPDATE has no WHERE clause and
                 // rewrites every row present.
-                if (rows != 0)
+                if ((long)sql_cmd.ExecuteScalar() != 0)
                 {
                     // UPDATE encrypted DB with current details
                     sql_cmd.CommandText = "UPDATE [SMSNexmo] SET [ApiKey]  = @ApiKey, [ApiSecret] = @ApiSecret, [SenderID] = @SenderID;";

@@ -32,7 +32,7 @@ namespace WelveRen
             bool filePathAccessed = false;
             // iPhoneNumberColumn stays -1 when there is no phone column, so then every column is
             // written whatever SavePhoneNumbers is.
-            int i, column, iPhoneNumberColumn = -1;
+            int i, iPhoneNumberColumn = -1;
             ListViewItem listViewItem;
 
             try
@@ -558,7 +558,7 @@ namespace WelveRen
                                          _swDebugLogFile,
                                          WriteXMLNetworkSettings,
                                          HandleMessageFromServer,
-                                         new Action(InvokeServerDisconnected),
+                                         InvokeServerDisconnected,
                                          RestartGetModuleInfos);
                 // Second read, made after the users list has been cleared and _lWServer has been
                 // created.

@@ -344,7 +344,7 @@ namespace WelveRen
 				// The server link is created before the settings migration and language setup
 				// because those steps may call back through WriteXMLNetworkSettings. It is started
 				// only later by StartServerHandler, once message handling is ready.
-				_lWServer = new LWServer(BTDModel.MessagePrefix, BTDModel.DefaultBroadcastPort, BTDModel.DefaultConnectionPort, "MESSENGER", _swDebugLogFile, new Func<bool>(WriteXMLNetworkSettings), new Action<string>(HandleMessageFromServer), new Action(InvokeServerDisconnected), new Action(RestartGetModuleInfos));
+				_lWServer = new LWServer(BTDModel.MessagePrefix, BTDModel.DefaultBroadcastPort, BTDModel.DefaultConnectionPort, "MESSENGER", _swDebugLogFile, WriteXMLNetworkSettings, HandleMessageFromServer, InvokeServerDisconnected, RestartGetModuleInfos);
 				MigratePlainTextSettingsDB();
 				SelectStartupLanguage();
 				SetupAndLoadLanguageTables(ref miscSettings.LanguageName, out Error, out ErrorLangMissng);
@@ -536,8 +536,7 @@ namespace WelveRen
 			iniFile = new IniFile(System.IO.Path.Combine(IniFileFolderPath(), System.IO.Path.GetFileNameWithoutExtension(Application.ExecutablePath) + ".ini"));
 			// 1 reads the start language as ANSI and 2 as Unicode. Any other value uses the
 			// default reader.
-			int num = iniFile.ReadInt("Defaults", "StartupLanguageReadMode", 0, false);
-			switch (num)
+			switch (iniFile.ReadInt("Defaults", "StartupLanguageReadMode", 0, false))
 			{
 				case 1:
 					StartupLanguageName = iniFile.ReadStringAnsi("Defaults", "StartupLanguageName", StartupLanguageName, false);
