@@ -252,7 +252,7 @@ namespace WelveRen.Tests
             }
             finally
             {
-                Priv.Call(sender, "Stop" + senderName + "Handler");
+                ServerLinkTests.StopSender(sender, senderName, _log);
             }
         }
 
