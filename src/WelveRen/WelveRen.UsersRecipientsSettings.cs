@@ -912,6 +912,9 @@ namespace WelveRen
         {
             // Runs only once per No answer, after the tab change has finished.
             MiscTabLeaveTimer.Enabled = false;
+            // Under Mono the box shown from Validating eats the tab control's mouse-up, so it keeps the
+            // mouse capture; release it, or the next click goes to the tab control and asks again.
+            MainTabControl.Capture = false;
             MainTabControl.SelectedTab = SettingsTabPage;
             SettingsTabPage.Focus();
         }
