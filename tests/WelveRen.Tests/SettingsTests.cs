@@ -324,8 +324,10 @@ namespace WelveRen.Tests
             WelveRen form = Start();
             string activityLog = Field<GenericLogFile>(form, "activityLogFile").LogFilePath;
             Func<int> checks = () => File.ReadAllLines(activityLog).Count(line => line.EndsWith("Sent Network check to EMail server"));
-            // The sender's first check, after its start-up delay.
-            ServerLinkTests.WaitFor(() => checks() == 1);
+            // The sender's first check, after its start-up delay, to its end: the sender going idle
+            // clears a request made during the check.
+            object eMailSender = Field<object>(form, "eMailSender");
+            ServerLinkTests.WaitFor(() => checks() == 1 && Priv.Get<object>(eMailSender, "serverConnectionState").ToString() == "Idle");
             _captions.Clear();
 
             Priv.Call(form, "EditEmailServerDetailsButton_Click", null, EventArgs.Empty);
