@@ -252,7 +252,7 @@ namespace WelveRen.Tests
             }
             finally
             {
-                ServerLinkTests.StopSender(sender, senderName, _log);
+                ServerLinkTests.StopSender(senderName, _log, sender);
             }
         }
 

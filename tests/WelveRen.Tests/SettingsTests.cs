@@ -41,6 +41,14 @@ namespace WelveRen.Tests
             _timer.Dispose();
             string folder = _forms.Count > 0 ? Priv.Get<string>(_forms[0], "_extraFilesPath") : "";
             CloseAll();
+            // The started forms' senders log their exits into the folder: it is deleted after the last.
+            List<WelveRen> started = _forms.Where(form => Field<object>(form, "eMailSender") != null).ToList();
+            if (started.Count > 0)
+            {
+                GenericLogFile log = Field<GenericLogFile>(started[0], "_swDebugLogFile");
+                ServerLinkTests.StopSender("EMailSender", log, started.Select(form => Field<object>(form, "eMailSender")).ToArray());
+                ServerLinkTests.StopSender("SMSSender", log, started.Select(form => Field<object>(form, "sMSSender")).ToArray());
+            }
             _forms.ForEach(form => form.Dispose());
             if (Directory.Exists(folder))
                 Directory.Delete(folder, true);
@@ -93,9 +101,12 @@ namespace WelveRen.Tests
             CloseAll();
             WelveRen started = new WelveRen(_suffix);
             _forms.Add(started);
-            // Load starts discovery: to this machine, never to the network's broadcast address.
-            new IniFile(Path.Combine((string)Priv.Call(started, "IniFileFolderPath"), Path.GetFileNameWithoutExtension(Application.ExecutablePath) + ".ini"))
-                .ReadString("LWServer", "DiscoveryAddress", "127.0.0.1", true);
+            // Load starts discovery: to this machine, never to the network's broadcast address. The
+            // senders start at once: a stop during their start-up delay is lost, and Dispose waits.
+            IniFile ini = new IniFile(Path.Combine((string)Priv.Call(started, "IniFileFolderPath"), Path.GetFileNameWithoutExtension(Application.ExecutablePath) + ".ini"));
+            ini.ReadString("LWServer", "DiscoveryAddress", "127.0.0.1", true);
+            ini.ReadInt("EMailSender", "StartupDelayms", 0, true);
+            ini.ReadInt("SMSSender", "StartupDelayms", 0, true);
             _captions.Clear();
             started.Show();
             Assert.DoesNotContain("Program Aborting", _captions);
