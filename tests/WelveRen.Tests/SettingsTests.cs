@@ -335,8 +335,8 @@ namespace WelveRen.Tests
             WelveRen form = Start();
             string activityLog = Field<GenericLogFile>(form, "activityLogFile").LogFilePath;
             Func<int> checks = () => File.ReadAllLines(activityLog).Count(line => line.EndsWith("Sent Network check to EMail server"));
-            // The sender's first check, after its start-up delay, to its end: the sender going idle
-            // clears a request made during the check.
+            // The sender's first check, to its end: the sender going idle clears a request made
+            // during the check.
             object eMailSender = Field<object>(form, "eMailSender");
             ServerLinkTests.WaitFor(() => checks() == 1 && Priv.Get<object>(eMailSender, "serverConnectionState").ToString() == "Idle");
             _captions.Clear();
